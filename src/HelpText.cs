@@ -1,0 +1,19 @@
+using UnityEngine;
+
+public class HelpText : MonoBehaviour
+{
+  public TextMesh[] HelpTexts;
+  
+  public string HelpXmlTag = "";
+
+  void OnEnable()
+  {
+    // Set translations
+    for(int i=0; i<HelpTexts.Length; i++)
+    {
+      // Keys are numbered from 1, so the first text uses HelpXmlTag + "1".
+      string text = Translator.Instance.GetTranslation(HelpXmlTag + (i+1), Settings.Pool);
+      HelpTexts[i].text = text.ToUpper();
+    }
+  }
+}

@@ -1,0 +1,11 @@
+public delegate void FirstRatingHandler();
+public enum SocialState
+{
+    None,
+    Facebook,
+    Twitter,
+    /// <summary>
+    /// All is a separate member, not a combination of Facebook and Twitter flags.
+    /// </summary>
+    All
+}
