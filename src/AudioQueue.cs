@@ -207,9 +207,10 @@ public class AudioQueue : Singleton<AudioQueue> {
           if ( string.IsNullOrEmpty( _wwwPost.text ) )
             TheSoundApp.Instance.ErrorDatabaseBusy();
           else if ( _wwwPost.text.Contains( "Out of tokens" ) )
-            TheSoundApp.Instance.MessageListenTokensNull();
+            TheSoundApp.Instance.MessageRecordTokensNull();
           else
             TheSoundApp.Instance.UpdateListenAndRecordTokens( _wwwPost, 0 );
+          AudioUploader.OnUploadDone( _wwwPost );
 
           while ( !Monitor.TryEnter( _SoundQueue ) ) {
             yield return new WaitForSeconds( 0.25f );
@@ -223,6 +224,7 @@ public class AudioQueue : Singleton<AudioQueue> {
           Debug.LogWarning( "QUEUE count: " + _SoundQueue.Count );
         } else {
           Debug.Log( _wwwPost.error );
+          AudioUploader.OnUploadFailed();
         }
 
         // Runs whether or not the upload succeeded, so the app always leaves the uploading state

@@ -115,7 +115,7 @@ public class LanguageManager : MonoBehaviour
         TextInfo pInfo = new TextInfo();
         pInfo.Position = Settings.MessagePosition;
         pInfo.Text = pText;
-       // Shows the warning popup for 20 seconds with no delay before it appears.
-       Singleton<PopupManager>.Instance.ShowPopup(pName, pInfo, null, 20f, 0f);
+       // Shows the warning popup for 20 seconds with the default slide time.
+       Singleton<PopupManager>.Instance.ShowPopup(pName, pInfo, null, 0f, 20f);
     }
 }

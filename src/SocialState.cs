@@ -1,4 +1,3 @@
-public delegate void FirstRatingHandler();
 public enum SocialState
 {
     None,
@@ -7,5 +6,6 @@ public enum SocialState
     /// <summary>
     /// All is a separate member, not a combination of Facebook and Twitter flags.
     /// </summary>
-    All
+    All,
+    Showing
 }

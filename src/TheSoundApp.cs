@@ -355,8 +355,8 @@ public class TheSoundApp : Singleton<TheSoundApp>
             goTextCountDown4.SetActive(true);
 
             // Seconds left until the next listen token. The digits are padded to four characters
-            // for the four digit meshes. Example: 75 becomes "0075". Values of 1000 or more get a
-            // fifth character that is never shown, and negative values pass through unpadded.
+            // for the four digit meshes. Example: 75 becomes "0075". Values of 1000 or more are
+            // clamped to 9999, as CounterManager does, and negative values pass through unpadded.
             int countdown = (int)(Settings.ListenTokenGainInterval - Settings.ListenTokenTimer);
 
 
@@ -380,7 +380,7 @@ public class TheSoundApp : Singleton<TheSoundApp>
                 }
                 else
                 {
-                    seconds = "0" + current_countdown;
+                    seconds = Mathf.Clamp(current_countdown, 1000, 9999).ToString();
                 }
 
                 tmCountDown1.text = seconds.Substring(0, 1);
@@ -1135,7 +1135,7 @@ public class TheSoundApp : Singleton<TheSoundApp>
         TextInfo textInfo = new TextInfo();
         textInfo.Position = Settings.MessagePosition;
         textInfo.Text = Data.GetDeleteSubmitWarning();
-        Singleton<PopupManager>.Instance.ShowPopup("DeletePopup", textInfo);
+        Singleton<PopupManager>.Instance.ShowPopup("DeletePopup", textInfo, null);
     }
 		
     //Error Function empty database
