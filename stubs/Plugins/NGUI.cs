@@ -68,6 +68,9 @@ public class UIInput : MonoBehaviour
   // Called once the typed text is in value.
   public void Submit()
   {
+    UILabel label = GetComponent<UILabel>();
+    if (label)
+      label.text = value;
     EventDelegate.Execute(onSubmit);
   }
 }

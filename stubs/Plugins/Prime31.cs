@@ -14,11 +14,13 @@ namespace Prime31
     // Set by tests only: the next login (Facebook or Twitter) fails; the switch then resets.
     public static bool FailNextLogin;
     private static int _tokenCounter;
+    private static float _nextAt;
 
     // For tests: both sessions logged out, handlers and the switch cleared.
     public static void Reset()
     {
       FailNextLogin = false;
+      _nextAt = 0f;
       FacebookCombo.LogOut();
       TwitterCombo.LogOut();
       FacebookManager.shareDialogSucceededEvent = null;
@@ -33,6 +35,13 @@ namespace Prime31
       bool fail = FailNextLogin;
       FailNextLogin = false;
       return fail;
+    }
+
+    // Answers come one after another, half a second apart, as a network service's would.
+    internal static void Raise(Action callback)
+    {
+      _nextAt = Math.Max(_nextAt, Time.time) + 0.5f;
+      EngineLoop.Later(callback, _nextAt - Time.time);
     }
 
     internal static string NewToken()
@@ -97,7 +106,7 @@ namespace Prime31
     public static void loginWithReadPermissions(string[] permissions)
     {
       bool fail = StandIn.TakeLoginFailure();
-      EngineLoop.Later(() =>
+      StandIn.Raise(() =>
       {
         if (fail)
         {
@@ -114,7 +123,7 @@ namespace Prime31
 
     public static void reauthorizeWithPublishPermissions(string[] permissions, FacebookSessionDefaultAudience audience)
     {
-      EngineLoop.Later(() =>
+      StandIn.Raise(() =>
       {
         if (_token == null)
         {
@@ -136,7 +145,7 @@ namespace Prime31
     {
       foreach (KeyValuePair<string, object> pair in parameters)
         Debug.Log("Facebook share (stand-in) " + pair.Key + ": " + pair.Value);
-      EngineLoop.Later(() =>
+      StandIn.Raise(() =>
       {
         if (FacebookManager.shareDialogSucceededEvent != null)
           FacebookManager.shareDialogSucceededEvent(parameters);
@@ -156,7 +165,7 @@ namespace Prime31
 
     public void getMe(Action<string, FacebookMeResult> completionHandler)
     {
-      EngineLoop.Later(() => completionHandler(null, new FacebookMeResult { first_name = "Test", last_name = "User" }));
+      StandIn.Raise(() => completionHandler(null, new FacebookMeResult { first_name = "Test", last_name = "User" }));
     }
   }
 
@@ -182,7 +191,7 @@ namespace Prime31
     public static void showLoginDialog()
     {
       bool fail = StandIn.TakeLoginFailure();
-      EngineLoop.Later(() =>
+      StandIn.Raise(() =>
       {
         if (!fail)
           _loggedIn = true;
@@ -195,7 +204,7 @@ namespace Prime31
     public static void postStatusUpdate(string status)
     {
       Debug.Log("Twitter status update (stand-in): " + status);
-      EngineLoop.Later(() =>
+      StandIn.Raise(() =>
       {
         if (TwitterManager.requestDidFinishEvent != null)
           TwitterManager.requestDidFinishEvent(status);

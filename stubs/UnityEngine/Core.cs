@@ -7,6 +7,11 @@ using System.Reflection;
 
 namespace UnityEngine
 {
+  public class MissingReferenceException : Exception
+  {
+    public MissingReferenceException(string message) : base(message) {}
+  }
+
   public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
   public class Object
@@ -14,7 +19,9 @@ namespace UnityEngine
     internal bool _destroyed;
     string _name = "";
 
-    public virtual string name { get { return _name; } set { _name = value; } }
+    // As in Unity, a destroyed object's members can no longer be read.
+    public virtual string name { get { Check(); return _name; } set { _name = value; } }
+    internal void Check() { if (_destroyed) throw new MissingReferenceException("The " + GetType().Name + " has been destroyed."); }
 
     static bool IsNull(Object o) { return ReferenceEquals(o, null) || o._destroyed; }
     public static implicit operator bool(Object o) { return !IsNull(o); }
@@ -27,7 +34,7 @@ namespace UnityEngine
     public override bool Equals(object o) { return o is Object ? this == (Object)o : o == null && IsNull(this); }
     public override int GetHashCode() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
     public int GetInstanceID() { return GetHashCode(); }
-    public override string ToString() { return name + " (" + GetType().Name + ")"; }
+    public override string ToString() { return _destroyed ? "null" : name + " (" + GetType().Name + ")"; }
 
     public static void Destroy(Object o) { if (!IsNull(o)) EngineLoop.DestroyLater(o); }
     public static void Destroy(Object o, float t) { if (!IsNull(o)) EngineLoop.Later(() => Destroy(o), t); }
@@ -166,7 +173,7 @@ namespace UnityEngine
 
     public GameObject gameObject { get { return _gameObject; } }
     public Transform transform { get { return _gameObject != null ? _gameObject.transform : null; } }
-    public override string name { get { return _gameObject.name; } set { _gameObject.name = value; } }
+    public override string name { get { Check(); return _gameObject.name; } set { _gameObject.name = value; } }
     public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
     public Renderer renderer { get { return _gameObject.renderer; } }
     public AudioSource audio { get { return _gameObject.audio; } }

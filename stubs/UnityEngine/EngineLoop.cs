@@ -164,7 +164,7 @@ namespace UnityEngine
     }
 
     public static void Later(Action action) { Later(action, 0f); }
-    internal static void Later(Action action, float delay) { _later.Add((_time + delay, action)); }
+    public static void Later(Action action, float delay) { _later.Add((_time + delay, action)); }
 
     internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
     {

@@ -1,0 +1,70 @@
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts the server stand-in on a free loopback port, points the proxy at it, and starts the
+/// player's scene for a device with a fresh data folder, as a person would open the app.
+/// </summary>
+public abstract class Harness : IDisposable
+{
+  protected readonly SoundServer Server;
+  protected readonly SoundServerOptions Options = new SoundServerOptions();
+
+  protected Harness()
+  {
+    var probe = new TcpListener(IPAddress.Loopback, 0);
+    probe.Start();
+    int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+    probe.Stop();
+    Server = new SoundServer(Options);
+    Server.Start(port);
+    Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);
+  }
+
+  public void Dispose()
+  {
+    EngineLoop.Reset();
+    Server.Stop();
+  }
+
+  // Opens the app as a device with its own data folder (a new one unless the same device comes back).
+  protected void Open(string device, bool sameFolder = false)
+  {
+    string dir = Path.Combine(Path.GetTempPath(), "soundapp-tests", device);
+    if (!sameFolder && Directory.Exists(dir)) Directory.Delete(dir, true);
+    Environment.SetEnvironmentVariable("UNITY_DATA_DIR", dir);
+    Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", device);
+    Settings.AppState = TheSoundAppState.Idle;
+    Settings.Pool = "EN";
+    Prime31.StandIn.Reset();
+    Scene.Build();
+  }
+
+  // Opens the app past the terms and the first-run help, synced with the server.
+  protected void OpenAccepted(string device)
+  {
+    Open(device);
+    Until(() => Shows("Eula_Popup"));
+    Tap("BtnLeft");
+    Wait(1);
+  }
+
+  protected static void Wait(float seconds) { EngineLoop.Run(seconds); }
+
+  protected static void Until(Func<bool> condition, float seconds = 10f)
+  {
+    Assert.True(EngineLoop.RunUntil(condition, seconds), "timed out; screen:\n" + Scene.Screen());
+  }
+
+  protected static bool Shows(string text) { return Scene.Screen().Contains(text); }
+
+  protected static void Tap(string path)
+  {
+    Assert.NotNull(Scene.Tap(path));
+    Wait(0.1f);
+  }
+}
