@@ -39,7 +39,10 @@ public abstract class Harness : IDisposable
     Environment.SetEnvironmentVariable("UNITY_DATA_DIR", dir);
     Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", device);
     Settings.AppState = TheSoundAppState.Idle;
+    Settings.SocialPostState = SocialState.None;
     Settings.Pool = "EN";
+    Settings.IsStartedListening = Settings.IsStartedRecording = Settings.OpenedFavoriteScreen = false;
+    Settings.ListenTokenCount = Settings.RecordTokenCount = 0;
     Prime31.StandIn.Reset();
     Scene.Build();
   }
@@ -49,8 +52,11 @@ public abstract class Harness : IDisposable
   {
     Open(device);
     Until(() => Shows("Eula_Popup"));
-    Tap("BtnLeft");
-    Wait(1);
+    Tap("Eula_Popup/PopupBackground/BtnLeft");
+    Until(() => Shows("FirstHelpScreen1"));
+    Tap("FirstHelpScreen1");
+    Tap("FirstHelpScreen2");
+    Until(() => Scene.Screen().Contains("Box/ListenBtn"));
   }
 
   protected static void Wait(float seconds) { EngineLoop.Run(seconds); }
