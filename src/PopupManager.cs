@@ -399,11 +399,11 @@ public class PopupManager : Singleton<PopupManager> {
   /// animation.
   /// </summary>
   private void OnShowComplete( Popup topPopup ) {
-    //Destroy all other popups in the stack that have the same name as this one
+    //Destroy the older popups in the stack that have the same name as this one
     for ( int i = 0; i < _popupStack.Count; ) {
       var popup = _popupStack[i];
 
-      if ( popup.ID != topPopup.ID && popup.PopupGO.name == topPopup.PopupGO.name ) {
+      if ( popup.ID < topPopup.ID && popup.PopupGO.name == topPopup.PopupGO.name ) {
         _popupStack.RemoveAt( i );
         popup.Dispose();
       } else {
