@@ -53,7 +53,7 @@ public abstract class Harness : IDisposable
     Open(device);
     Until(() => Shows("Eula_Popup"));
     Tap("Eula_Popup/PopupBackground/BtnLeft");
-    Until(() => Shows("FirstHelpScreen1"));
+    Until(() => Shows("FirstHelpScreen1") && (TheSoundApp.Instance.IsAppInitialized || TheSoundApp.Instance.DidInitialisationFail));
     Tap("FirstHelpScreen1");
     Tap("FirstHelpScreen2");
     Until(() => Scene.Screen().Contains("Box/ListenBtn"));
