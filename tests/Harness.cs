@@ -27,6 +27,8 @@ public abstract class Harness : IDisposable
 
   public void Dispose()
   {
+    Environment.SetEnvironmentVariable("UNITY_SPEAKER_DIR", null);
+    Environment.SetEnvironmentVariable("UNITY_MICROPHONE_WAV", null);
     EngineLoop.Reset();
     Server.Stop();
   }
@@ -56,7 +58,7 @@ public abstract class Harness : IDisposable
     Until(() => Shows("FirstHelpScreen1") && (TheSoundApp.Instance.IsAppInitialized || TheSoundApp.Instance.DidInitialisationFail));
     Tap("FirstHelpScreen1");
     Tap("FirstHelpScreen2");
-    Until(() => Scene.Screen().Contains("Box/ListenBtn"));
+    Until(() => !Shows("FirstHelpScreen2"));
   }
 
   protected static void Wait(float seconds) { EngineLoop.Run(seconds); }

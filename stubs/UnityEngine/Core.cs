@@ -326,6 +326,7 @@ namespace UnityEngine
     internal IEnumerator _routine;
     internal object _waitFor;
     internal float _resumeAt;
+    internal int _frame;
     internal bool _done;
   }
 

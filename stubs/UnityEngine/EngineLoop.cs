@@ -194,6 +194,7 @@ namespace UnityEngine
         return;
       }
       co._waitFor = co._routine.Current;
+      co._frame = _frameCount;
       WaitForSeconds wait = co._waitFor as WaitForSeconds;
       if (wait != null) co._resumeAt = _time + wait._seconds;
     }
@@ -202,7 +203,8 @@ namespace UnityEngine
     {
       object w = co._waitFor;
       if (w is WaitForEndOfFrame) return endOfFrame;
-      if (endOfFrame) return false;
+      // As in Unity, a yield resumes in a later frame than the step that made it.
+      if (endOfFrame || co._frame == _frameCount) return false;
       if (w is WaitForSeconds) return _time >= co._resumeAt;
       if (w is WWW) return ((WWW)w).isDone;
       if (w is Coroutine) return ((Coroutine)w)._done;

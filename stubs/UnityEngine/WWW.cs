@@ -20,6 +20,8 @@ namespace UnityEngine
     byte[] _bytes = new byte[0];
     string _error, _text;
     volatile bool _done;
+    // As in Unity, a request is never done in the frame that started it.
+    readonly int _frame = Time.frameCount;
 
     public ThreadPriority threadPriority { get; set; }
 
@@ -27,11 +29,11 @@ namespace UnityEngine
     public WWW(string url, WWWForm form) : this(url, form == null ? null : form.data, form == null ? null : form.headers) {}
     public WWW(string url, byte[] postData, Dictionary<string, string> headers) { _ = Send(url, postData, headers); }
 
-    public bool isDone { get { return _done; } }
-    public string error { get { return _done ? _error : null; } }
-    public float progress { get { return _done ? 1f : 0f; } }
-    public byte[] bytes { get { return _done ? _bytes : new byte[0]; } }
-    public string text { get { return !_done ? "" : _text ?? (_text = Encoding.UTF8.GetString(_bytes)); } }
+    public bool isDone { get { return _done && Time.frameCount > _frame; } }
+    public string error { get { return isDone ? _error : null; } }
+    public float progress { get { return isDone ? 1f : 0f; } }
+    public byte[] bytes { get { return isDone ? _bytes : new byte[0]; } }
+    public string text { get { return !isDone ? "" : _text ?? (_text = Encoding.UTF8.GetString(_bytes)); } }
 
     public void Dispose() { _cancel.Cancel(); }
 

@@ -1,0 +1,117 @@
+using UnityEngine;
+using Xunit;
+
+public class ShareTests : Harness, IDisposable
+{
+  const string Sound1 = "http://server.app.example/sound/1";
+  readonly TextWriter _console = Console.Out;
+  readonly StringWriter _log = new StringWriter();
+
+  // What the app, the plug-ins and the server print (posts, tweets, requests) is kept to be read.
+  public ShareTests()
+  {
+    Console.SetOut(TextWriter.Synchronized(_log));
+  }
+
+  void IDisposable.Dispose()
+  {
+    Console.SetOut(_console);
+    Dispose();
+  }
+
+  [Fact]
+  public void ShareAfterListeningLogsInFromThePanelAndTheServerPosts()
+  {
+    Sound("share-a");
+    OpenAccepted("share-b");
+    FavoritesTests.Synced();
+    Tap("ListenBtn");
+    Until(() => Settings.AppState == TheSoundAppState.Playing);
+    Until(() => Settings.AppState == TheSoundAppState.Idle);
+    Tap("ShareListenBtn");  // no network chosen yet: the sharing panel opens
+    Until(() => Shows("SharingFacebookBtn"));
+    Wait(0.5f);
+
+    Prime31.StandIn.FailNextLogin = true;
+    Tap("SharingFacebookBtn");  // the login fails: the toggle goes back off
+    Until(() => Log().Contains("Facebook login failed"));
+    Wait(0.1f);
+    Assert.Equal(SocialState.None, Settings.SocialPostState);
+    Assert.DoesNotContain("/share?", Log());
+
+    Tap("SharingFacebookBtn");  // logs in, gets the publish permission, then the server posts
+    Until(() => Shows("Shared on Facebook."));
+    Assert.Contains("FACEBOOK post for share-b: " + Sound1, Log());
+    Assert.Equal(SocialState.Facebook, Settings.SocialPostState);
+
+    TapAwayPopups();
+    Tap("TopSlideBtn");
+    Until(() => !Shows("SharingFacebookBtn"));
+    Tap("ListenFacebookBtn");  // the last sound heard, through the share dialog
+    Until(() => Log().Contains("description: Test has listened to this Voxx."));
+    Assert.Contains("Facebook share (stand-in) link: " + Sound1, Log());
+  }
+
+  [Fact]
+  public void NewSoundIsPostedAfterItsUploadAndFromTheShareButton()
+  {
+    OpenAccepted("share-a");
+    FavoritesTests.Synced();
+    Tap("SoundFacebookBtn");  // both toggles log in
+    Tap("SoundTwitterBtn");
+    Until(() => Log().Contains("Twitter login success") && Log().Contains("Facebook reauthorization success"));
+    Assert.Equal(SocialState.All, Settings.SocialPostState);
+
+    FavoritesTests.RecordAndSend(false);  // the upload posts the new sound: Facebook, then Twitter
+    Tap("ShareRecordBtn");  // and the share button shares it again through the server
+    Until(() => Shows("Shared on Facebook & Twitter."));
+    Assert.Contains("description: Test has recorded a Voxx. Click on the link to hear it.", Log());
+    Assert.Contains("Facebook share (stand-in) link: " + Sound1, Log());
+    Assert.Contains("api-create.php?url=" + Sound1, Log());
+    Assert.Contains("Listen to my Voxx now, recorded with #VoxxBoxx http://tinyurl.com/s", Log());
+    Until(() => Log().Contains("FACEBOOK post for share-a: " + Sound1));
+    Until(() => Log().Contains("Listen to my Voxx! Share a spoken selfie/secret/music/joke #Voxxboxx #siyfs http://tinyurl.com/s"));
+  }
+
+  // A device records and sends a sound (sound 1 on a fresh server).
+  void Sound(string device)
+  {
+    OpenAccepted(device);
+    FavoritesTests.Synced();
+    FavoritesTests.RecordAndSend(false);
+  }
+
+  string Log()
+  {
+    lock (Console.Out)
+      return _log.ToString();
+  }
+
+  static bool PopupShown()
+  {
+    string s = Scene.Screen();
+    int at = s.IndexOf("popups:");
+    return s.IndexOf("  ", at) < s.IndexOf("buttons:");
+  }
+
+  // Taps the popups away, one a tap, until none has come for a second.
+  static void TapAwayPopups()
+  {
+    int quiet = 0;
+    Until(() =>
+    {
+      if (PopupShown())
+      {
+        quiet = 0;
+        Scene.Tap(null);
+        Wait(0.3f);
+      }
+      else
+      {
+        quiet++;
+        Wait(0.2f);
+      }
+      return quiet >= 5;
+    });
+  }
+}
