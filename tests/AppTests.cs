@@ -112,8 +112,13 @@ public class AppTests : Harness
     try
     {
       Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);
-      OpenAccepted("portal");
+      Open("offline", true);
       Until(() => !ConnectionRate.Instance.IsConnected() && ConnectionRate.Instance.HasNetworkButNotLoggedIn());
+      // The login page also answers the sync, which then never completes: tap its popup away.
+      Until(() => Shows("Initializing"));
+      Wait(0.5f);
+      Scene.Tap(null);
+      Until(() => !Shows("Initializing"));
       Tap("ListenBtn");
       Until(() => Shows("Network NotLoggedIn_Popup"));
       Assert.Contains("ConnectionIndicators/NoConnection", Scene.Screen());
