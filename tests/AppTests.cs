@@ -185,11 +185,6 @@ public class AppTests : Harness
     Assert.Contains("s pool EN", File.ReadAllText(prefs));
   }
 
-  // The counters show the tokens of the first sync; taps before it bring up the syncing popup.
-  static void Synced()
-  {
-    Until(() => Shows("Box/ListenCounter/3: 1"));
-  }
 
   // Opens an option panel and waits for its text and the end of the slides.
   static void Panel(string button, string text)
@@ -230,12 +225,4 @@ public class AppTests : Harness
     return text.Split(part).Length - 1;
   }
 
-  static int FreePort()
-  {
-    var probe = new TcpListener(IPAddress.Loopback, 0);
-    probe.Start();
-    int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-    probe.Stop();
-    return port;
-  }
 }

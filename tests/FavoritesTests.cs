@@ -94,11 +94,6 @@ public class FavoritesTests : Harness
     Until(() => !Shows("Initializing"));
   }
 
-  // The app has synced and sees the network (also used by ShareTests).
-  internal static void Synced()
-  {
-    Until(() => TheSoundApp.Instance.IsAppInitialized && Shows("ConnectionIndicators/LocalConnection"));
-  }
 
   void ListenAndRate5()
   {

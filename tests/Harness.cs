@@ -16,10 +16,7 @@ public abstract class Harness : IDisposable
 
   protected Harness()
   {
-    var probe = new TcpListener(IPAddress.Loopback, 0);
-    probe.Start();
-    int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-    probe.Stop();
+    int port = FreePort();
     Server = new SoundServer(Options);
     Server.Start(port);
     Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);
@@ -74,5 +71,29 @@ public abstract class Harness : IDisposable
   {
     Assert.NotNull(Scene.Tap(path));
     Wait(0.1f);
+  }
+
+  // The app has synced and sees the network.
+  protected static void Synced()
+  {
+    Until(() => TheSoundApp.Instance.IsAppInitialized && Shows("ConnectionIndicators/LocalConnection"));
+  }
+
+  // A request straight to the server stand-in, as another device would make it.
+  protected static byte[] Call(string pathAndQuery, byte[] file = null)
+  {
+    var form = new MultipartFormDataContent();
+    if (file != null) form.Add(new ByteArrayContent(file), "file", "test.wav");
+    using (var http = new HttpClient(new HttpClientHandler { UseProxy = false }))
+      return http.PostAsync(Environment.GetEnvironmentVariable("http_proxy") + "/" + pathAndQuery, form).Result.Content.ReadAsByteArrayAsync().Result;
+  }
+
+  protected static int FreePort()
+  {
+    var probe = new TcpListener(IPAddress.Loopback, 0);
+    probe.Start();
+    int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+    probe.Stop();
+    return port;
   }
 }

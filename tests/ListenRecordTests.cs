@@ -124,18 +124,6 @@ public class ListenRecordTests : Harness
   // Another device's sound (made by sox) straight into the server.
   internal static void UploadAs(string device)
   {
-    var form = new MultipartFormDataContent();
-    form.Add(new StringContent(device), "uid");
-    form.Add(new ByteArrayContent(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Data", "sox_ima.wav"))), "file", "a.wav");
-    Call("upload?pool=EN", form);
-  }
-
-  internal static byte[] Call(string path, HttpContent form = null)
-  {
-    using (var http = new HttpClient(new HttpClientHandler { UseProxy = false }))
-    {
-      string url = Environment.GetEnvironmentVariable("http_proxy") + "/" + path;
-      return (form == null ? http.GetAsync(url) : http.PostAsync(url, form)).Result.Content.ReadAsByteArrayAsync().Result;
-    }
+    Call("upload?pool=EN&uid=" + device, File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Data", "sox_ima.wav")));
   }
 }

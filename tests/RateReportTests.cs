@@ -18,7 +18,7 @@ public class RateReportTests : Harness
     Until(() => Shows("RatingText: " + Data.GetRatingSuccess()));
     Until(() => Shows("FavoritesAmount: (1/10)") && Shows("VOXX01"));
     // the server keeps the rating: it comes back with the sound
-    byte[] reply = ListenRecordTests.Call("voxx?uid=rate-b", new FormUrlEncodedContent(new Dictionary<string, string> { { "voxx_id", "1" } }));
+    byte[] reply = Call("voxx?uid=rate-b&voxx_id=1");
     int at = 14 + 1 + reply[14];
     Assert.Equal("rate-a", Encoding.ASCII.GetString(reply, at + 1, reply[at]));
     Assert.Equal((byte)'5', reply[at + 1 + reply[at]]);
@@ -36,7 +36,7 @@ public class RateReportTests : Harness
     Tap("Eula_Popup/PopupBackground/BtnLeft");
     Until(() => Shows("Report Sent_Popup"));
     Assert.DoesNotContain("ReportBtn", Scene.Screen());
-    Assert.Equal("OK", Encoding.ASCII.GetString(ListenRecordTests.Call("report?uid=ban-r2&voxx_id=1")));
+    Assert.Equal("OK", Encoding.ASCII.GetString(Call("report?uid=ban-r2&voxx_id=1")));
     // the owner comes back with a sound still queued from before the ban
     Open("ban-a");
     string queue = Path.Combine(Application.persistentDataPath, "soundqueue.vx");
@@ -52,7 +52,7 @@ public class RateReportTests : Harness
     ListenRecordTests.RecordAndStop();
     Tap("RecordBtn");
     Until(() => Shows("Banned_Popup"));
-    Assert.Equal("not found", Encoding.ASCII.GetString(ListenRecordTests.Call("sound/2")));
+    Assert.Equal("not found", Encoding.ASCII.GetString(Call("sound/2")));
   }
 
   static void Listen()

@@ -8,7 +8,6 @@ using Xunit;
 // ADPCM codec, the favourites file, the upload queue file and the popup stack.
 public class RuleTests : Harness
 {
-  static readonly HttpClient Http = new HttpClient(new HttpClientHandler { UseProxy = false });
 
   [Fact]
   public void InitReplySetsLimitsTokensTimersAndBanFlagOrFailsTheSync()
@@ -236,14 +235,6 @@ public class RuleTests : Harness
     Assert.Contains("T4B: OTHER", Scene.Screen());
   }
 
-  // A request straight to the server stand-in, as another device (or this one elsewhere) would make.
-  static byte[] Call(string pathAndQuery, byte[] file = null)
-  {
-    var form = new MultipartFormDataContent();
-    if (file != null) form.Add(new ByteArrayContent(file), "file", "test.wav");
-    string url = Environment.GetEnvironmentVariable("http_proxy") + "/" + pathAndQuery;
-    return Http.PostAsync(url, form).Result.Content.ReadAsByteArrayAsync().Result;
-  }
 
   static string DataPath(string name) { return Path.Combine(AppContext.BaseDirectory, "Data", name); }
 

@@ -24,7 +24,7 @@ public class ShareTests : Harness, IDisposable
   {
     Sound("share-a");
     OpenAccepted("share-b");
-    FavoritesTests.Synced();
+    Synced();
     Tap("ListenBtn");
     Until(() => Settings.AppState == TheSoundAppState.Playing);
     Until(() => Settings.AppState == TheSoundAppState.Idle);
@@ -56,7 +56,7 @@ public class ShareTests : Harness, IDisposable
   public void NewSoundIsPostedAfterItsUploadAndFromTheShareButton()
   {
     OpenAccepted("share-a");
-    FavoritesTests.Synced();
+    Synced();
     Tap("SoundFacebookBtn");  // both toggles log in
     Tap("SoundTwitterBtn");
     Until(() => Log().Contains("Twitter login success") && Log().Contains("Facebook reauthorization success"));
@@ -77,7 +77,7 @@ public class ShareTests : Harness, IDisposable
   void Sound(string device)
   {
     OpenAccepted(device);
-    FavoritesTests.Synced();
+    Synced();
     FavoritesTests.RecordAndSend(false);
   }
 
