@@ -87,22 +87,23 @@ public static class Settings
 		RecordTokenTimer += Time.deltaTime;
 	}
 
-	// Each full interval adds the gain, up to the maximum.
 	public static void UpdateListenTokenCount()
 	{
-		while (ListenTokenGainInterval > 0 && ListenTokenTimer >= ListenTokenGainInterval)
-		{
-			ListenTokenTimer -= ListenTokenGainInterval;
-			ListenTokenCount = Mathf.Min(ListenTokenCountMax, ListenTokenCount + ListenTokenGainAmount);
-		}
+		Gain(ref ListenTokenCount, ref ListenTokenTimer, ListenTokenGainInterval, ListenTokenGainAmount, ListenTokenCountMax);
 	}
 
 	public static void UpdateRecordTokenCount()
 	{
-		while (RecordTokenGainInterval > 0 && RecordTokenTimer >= RecordTokenGainInterval)
+		Gain(ref RecordTokenCount, ref RecordTokenTimer, RecordTokenGainInterval, RecordTokenGainAmount, RecordTokenCountMax);
+	}
+
+	// Each full interval adds the gain, up to the maximum; the timer keeps the remainder.
+	private static void Gain(ref int count, ref float timer, int interval, int gain, int max)
+	{
+		while (interval > 0 && timer >= interval)
 		{
-			RecordTokenTimer -= RecordTokenGainInterval;
-			RecordTokenCount = Mathf.Min(RecordTokenCountMax, RecordTokenCount + RecordTokenGainAmount);
+			timer -= interval;
+			count = Mathf.Min(max, count + gain);
 		}
 	}
 
