@@ -54,6 +54,7 @@ public abstract class Harness : IDisposable
     Tap("Eula_Popup/PopupBackground/BtnLeft");
     Until(() => Shows("FirstHelpScreen1") && (TheSoundApp.Instance.IsAppInitialized || TheSoundApp.Instance.DidInitialisationFail));
     Tap("FirstHelpScreen1");
+    Until(() => Shows("FirstHelpScreen2"));
     Tap("FirstHelpScreen2");
     Until(() => !Shows("FirstHelpScreen2"));
   }

@@ -183,7 +183,7 @@ public partial class SoundServer
         {
             case "next":
                 string pool = req.Arg("pool");
-                s = PreferUnheard(d, _sounds.FindAll(x => x.Pool == pool && x.Owner != uid));
+                s = PreferUnheard(d, _sounds.FindAll(x => x.Pool == pool));
                 break;
             case "voxx":
                 s = Find(voxxId);
