@@ -169,14 +169,8 @@ public partial class SoundServer
         var d = Dev(uid);
         if (d == null)
             return Text("ERROR missing uid");
-        var ms = new MemoryStream();
-        var w = new BinaryWriter(ms);
         if (d.Listen <= 0)
-        {
-            WriteTokens(w, d);
-            w.Write(Encoding.ASCII.GetBytes("55Out of tokens"));
-            return Bytes(ms, "Out of tokens");
-        }
+            return OutOfTokens(d, "55");
         string voxxId = req.Arg("voxx_id");
         Sound s;
         switch (req.Path)
@@ -198,6 +192,8 @@ public partial class SoundServer
         }
         if (s == null)
             return Text("no sound");
+        var ms = new MemoryStream();
+        var w = new BinaryWriter(ms);
         d.Listen--;
         d.Heard.Add(s.Id);
         d.LastHeard = s.Id;
@@ -211,6 +207,16 @@ public partial class SoundServer
         w.Write((byte)('0' + rating));
         w.Write(s.Wav);
         return Bytes(ms, "sound " + s.Id + " flags " + flags + " listen " + d.Listen);
+    }
+
+    // The reply when a token is missing: token block, the flags given, then "Out of tokens".
+    private Reply OutOfTokens(Device d, string flags)
+    {
+        var ms = new MemoryStream();
+        var w = new BinaryWriter(ms);
+        WriteTokens(w, d);
+        w.Write(Encoding.ASCII.GetBytes(flags + "Out of tokens"));
+        return Bytes(ms, "Out of tokens");
     }
 
     // One length byte, then the ASCII text.
@@ -230,20 +236,16 @@ public partial class SoundServer
         byte[] wav;
         if (!req.Files.TryGetValue("file", out wav))
             return Text("ERROR no file");
-        var ms = new MemoryStream();
-        var w = new BinaryWriter(ms);
         if (d.Record <= 0)
-        {
-            WriteTokens(w, d);
-            w.Write(Encoding.ASCII.GetBytes("Out of tokens"));
-            return Bytes(ms, "Out of tokens");
-        }
+            return OutOfTokens(d, "");
         d.Record--;
         var s = new Sound { Id = (_sounds.Count + 1).ToString(), Owner = uid, Pool = req.Arg("pool"), Wav = wav };
         if (req.Arg("reply") == "1")
             s.Parent = req.Arg("parentvoxxid");
         _sounds.Add(s);
         d.Heard.Add(s.Id);  // one's own sound counts as heard
+        var ms = new MemoryStream();
+        var w = new BinaryWriter(ms);
         WriteTokens(w, d);
         w.Write(Encoding.ASCII.GetBytes(Link(req, s)));
         return Bytes(ms, "stored sound " + s.Id + (s.Parent != null ? " reply to " + s.Parent : "") + " record " + d.Record);
