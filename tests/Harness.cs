@@ -50,7 +50,9 @@ public abstract class Harness : IDisposable
   protected void OpenAccepted(string device)
   {
     Open(device);
-    Until(() => Shows("Eula_Popup"));
+    // The first network check ends while the terms are up, so its offline popup cannot come
+    // later and swallow the taps on the help.
+    Until(() => Shows("Eula_Popup") && InternetReachabilityVerifier.Instance.status != InternetReachabilityVerifier.Status.PendingVerification);
     Tap("Eula_Popup/PopupBackground/BtnLeft");
     Until(() => Shows("FirstHelpScreen1") && (TheSoundApp.Instance.IsAppInitialized || TheSoundApp.Instance.DidInitialisationFail));
     Tap("FirstHelpScreen1");

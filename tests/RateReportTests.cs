@@ -47,6 +47,7 @@ public class RateReportTests : Harness
     Tap("Eula_Popup/PopupBackground/BtnLeft");
     Until(() => Shows("FirstHelpScreen1"));
     Tap("FirstHelpScreen1");
+    Until(() => Shows("FirstHelpScreen2"));
     Tap("FirstHelpScreen2");
     Until(() => AudioQueue.Instance.SoundQueue.Count == 0 && File.ReadAllBytes(queue).Length == 4);
     ListenRecordTests.RecordAndStop();
