@@ -54,8 +54,11 @@ public class AudioQueue : Singleton<AudioQueue> {
   public void SaveQueue() {
     // FileMode.Create truncates, so each save rewrites the file with the whole current queue.
     FileStream stream = File.Open( QUEUEPATH, FileMode.Create, FileAccess.Write );
-    Serialize( stream, _SoundQueue );
-    stream.Close();
+    try {
+      Serialize( stream, _SoundQueue );
+    } finally {
+      stream.Close();
+    }
     Debug.Log( "----- SAVE queue - Count: " + _SoundQueue.Count );
   }
 
@@ -73,8 +76,13 @@ public class AudioQueue : Singleton<AudioQueue> {
 
   public void LoadQueue() {
     FileStream stream = File.Open( QUEUEPATH, FileMode.Open, FileAccess.Read );
-    _SoundQueue = Deserialize( stream );
-    stream.Close();
+    try {
+      _SoundQueue = Deserialize( stream );
+    } catch ( EndOfStreamException e ) {
+      Debug.LogError( e.Message );
+    } finally {
+      stream.Close();
+    }
     Debug.Log( "----- LOAD queue - Count: " + _SoundQueue.Count );
   }
 
@@ -124,7 +132,6 @@ public class AudioQueue : Singleton<AudioQueue> {
       yield return new WaitForSeconds( 0.25f );
     }
 
-    Monitor.Enter( _SoundQueue );
     _SoundQueue.Enqueue( data );
     SaveQueue();
     Monitor.Exit( _SoundQueue );
@@ -132,7 +139,8 @@ public class AudioQueue : Singleton<AudioQueue> {
 
   /// <summary>
   /// Only the head clip is sent, and a ban check runs before every upload. The clip is dequeued
-  /// only after a reply without a transport error, so a failed upload is retried on a later pass.
+  /// only after a non-empty reply without a transport error, so a failed upload is retried on a
+  /// later pass.
   /// </summary>
   private IEnumerator QueuePost() {
     _RoutineStarted = true;
@@ -162,7 +170,6 @@ public class AudioQueue : Singleton<AudioQueue> {
             yield return new WaitForSeconds( 0.25f );
           }
 
-          Monitor.Enter( _SoundQueue );
           _SoundQueue.Clear();
           SaveQueue();
           Monitor.Exit( _SoundQueue );
@@ -202,8 +209,8 @@ public class AudioQueue : Singleton<AudioQueue> {
           Debug.Log( "SERVER RESPONSE : " + _wwwPost.text );
           Debug.Log( "upload done!" );
 
-          // An empty body counts as a busy database. The clip is still dequeued below because no
-          // transport error occurred.
+          // An empty body counts as a busy database. The clip then stays queued and is sent again
+          // on a later pass.
           if ( string.IsNullOrEmpty( _wwwPost.text ) )
             TheSoundApp.Instance.ErrorDatabaseBusy();
           else if ( _wwwPost.text.Contains( "Out of tokens" ) )
@@ -216,8 +223,8 @@ public class AudioQueue : Singleton<AudioQueue> {
             yield return new WaitForSeconds( 0.25f );
           }
 
-          Monitor.Enter( _SoundQueue );
-          _SoundQueue.Dequeue();
+          if ( !string.IsNullOrEmpty( _wwwPost.text ) )
+            _SoundQueue.Dequeue();
           SaveQueue();
           Monitor.Exit( _SoundQueue );
 

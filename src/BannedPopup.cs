@@ -95,6 +95,7 @@ public class BannedPopup : Singleton<BannedPopup>
 					
 				_IsCheckFailed = true;
 			}	
+			getBan.Dispose();
 		}
 		
 		// Cleared on every path, including the already-banned one, so waiting callers never hang.

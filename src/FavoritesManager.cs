@@ -189,7 +189,9 @@ public class FavoritesManager : Singleton<FavoritesManager>
 		{
             BinaryFormatter bf          = new BinaryFormatter();
 			FileStream file 			= File.Open(Application.persistentDataPath + "/favorites.dat", FileMode.Open);
-
+            // A record that fails to deserialize ends the load; the favorites read so far stay.
+            try
+            {
 			int count 					= (int)bf.Deserialize(file);
 
             for(int i = 0; i < count; i++)
@@ -224,7 +226,15 @@ public class FavoritesManager : Singleton<FavoritesManager>
                 // saved entries come back even if MaxFavorites has since shrunk.
                 AddFavorite(data.VoxxId, data.UserId, data.Name,ref clipData, data.GetNewsestVoxxFromUserEnabled,data.RevoxxEnabled,false);
             }
+            }
+            catch(Exception ex)
+            {
+                Debug.LogError(ex.Message);
+            }
+            finally
+            {
 			file.Close();
+            }
 		}
         IsLoading = false;
 	}
@@ -1285,6 +1295,10 @@ public class FavoritesManager : Singleton<FavoritesManager>
         form.AddBinaryData("file", array, "test.txt");
 
         string PostURL                                              = Settings.GetURLReevaluate();
+        if (_wwwEvaluate != null)
+        {
+            _wwwEvaluate.Dispose();
+        }
         _wwwEvaluate                                                = new WWW(PostURL,form);
 
     }
@@ -1324,8 +1338,11 @@ public class FavoritesManager : Singleton<FavoritesManager>
 
         string PostURL                          = Settings.GetURLReevaluate();
 
-        // This overwrites any request still in flight without disposing it. Update then only
-        // tracks the newest request.
+        // A request still in flight is disposed; Update then only tracks the newest request.
+        if (_wwwEvaluate != null)
+        {
+            _wwwEvaluate.Dispose();
+        }
         _wwwEvaluate                            = new WWW(PostURL, form);
     }
 

@@ -97,7 +97,7 @@ public class OptionsManager : MonoBehaviour
   {
     if(!_IsAnimating)
     {
-      if(_CurrentActiveObj == null || RatingObj != _CurrentActiveObj)
+      if(!RatingObj.activeInHierarchy)
       {
         StartCoroutine(PopupAnim(BottomSlideplate, RatingObj, BottomSlideDistance, SlideSpeed, true));
       }
@@ -297,8 +297,9 @@ public class OptionsManager : MonoBehaviour
     
     Debug.Log ("Started movie");
     
-    // Marks that the store should open when the app resumes after the movie takes over the screen.
-    _hasPlayedMovie = true;
+    // Marks that the store should open when the app resumes after the movie takes over the screen;
+    // only iPhone and Android play it.
+    _hasPlayedMovie = Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android;
     // The movie plays in landscape; the orientation goes back to portrait two frames later.
     Screen.orientation = ScreenOrientation.LandscapeLeft;
     if(Application.platform == RuntimePlatform.IPhonePlayer ) {

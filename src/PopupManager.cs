@@ -122,7 +122,7 @@ public class PopupManager : Singleton<PopupManager> {
       Popup popup = _popupStack[_popupStack.Count - 1];
 
       if ( popup != null && popup.CanTapHide && !popup.IsAnimating ) {
-        if ( Input.touches.Length > 0 || Input.GetMouseButtonDown( 0 ) ) {
+        if ( ( Input.touches.Length > 0 && Input.touches[0].phase == TouchPhase.Began ) || Input.GetMouseButtonDown( 0 ) ) {
           HideTopPopup();
         }
       }
@@ -132,8 +132,8 @@ public class PopupManager : Singleton<PopupManager> {
   }
 
   /// <summary>
-  /// IsRemoved stops a second hide when the popup was already hidden and disposed before its
-  /// lifetime ran out.
+  /// IsRemoved stops a second hide when the popup was already hidden, is sliding out, or was
+  /// replaced by a newer popup of its name before its lifetime ran out.
   /// </summary>
   private IEnumerator HidePopupAfterLifeTime( Popup popup ) {
     yield return new WaitForSeconds( popup.LifeTime );
@@ -369,7 +369,7 @@ public class PopupManager : Singleton<PopupManager> {
       Popup popup = popupToAnimate;
 
       if ( popupToAnimate != null )
-        _popupStack.Remove( popupToAnimate );
+        _popupStack.RemoveAll( p => p == popupToAnimate );
       else {
         if ( _popupStack.Count > 0 ) {
           popup = _popupStack[_popupStack.Count - 1];
@@ -379,17 +379,20 @@ public class PopupManager : Singleton<PopupManager> {
 
       if ( popup != null ) {
         popup.IsAnimating = true;
+        popup.IsRemoved = true;
 
         iTween.MoveTo( popup.PopupGO,
           iTween.Hash( "position", _downPos, "time", time, "easeType", "easeOutQuad", "oncomplete",
             "OnHideComplete", "oncompletetarget", this.gameObject, "oncompleteparams", popup ) );
 
-        //also, animate our fullscreen background
-        TweenAlpha tween = _fullscreenBackground.GetComponent<TweenAlpha>();
-        tween.from = 1f;
-        tween.to = 0f;
-        tween.duration = time;
-        tween.PlayForward();
+        //also, animate our fullscreen background when no other popup stays
+        if ( _popupStack.Count == 0 ) {
+          TweenAlpha tween = _fullscreenBackground.GetComponent<TweenAlpha>();
+          tween.from = 1f;
+          tween.to = 0f;
+          tween.duration = time;
+          tween.PlayForward();
+        }
       }
     }
   }
@@ -405,6 +408,7 @@ public class PopupManager : Singleton<PopupManager> {
 
       if ( popup.ID < topPopup.ID && popup.PopupGO.name == topPopup.PopupGO.name ) {
         _popupStack.RemoveAt( i );
+        popup.IsRemoved = true;
         popup.Dispose();
       } else {
         ++i;

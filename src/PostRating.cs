@@ -116,7 +116,7 @@ public class PostRating : MonoBehaviour
                 StarOverlayButtons[i].transform.localScale = Vector3.one * _initialStarOverlayScale;
                 StarOverlayButtons[i].renderer.material.SetColor("_Color", Color);
 
-                iTween.ScaleTo(StarOverlayButtons[i], iTween.Hash("amount", 1.2f * Vector3.one, "time", 1.0f, "easeType", "linear", "loopType", "pingPong"));
+                iTween.ScaleTo(StarOverlayButtons[i], iTween.Hash("scale", 1.2f * Vector3.one, "time", 1.0f, "easeType", "linear", "loopType", "pingPong"));
                 iTween.FadeFrom(StarOverlayButtons[i], iTween.Hash("alpha", 0.0f, "time", 1.0f, "easeType", "linear", "loopType", "pingPong"));
 
 

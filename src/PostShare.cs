@@ -72,8 +72,8 @@ public class PostShare : MonoBehaviour
 		// _CanFade is shared, so the last Activate call decides whether both buttons keep pulsing.
 		_CanFade = (_IsRecordActive) ? true : false;
 
-		// Closes the share window SHARE_TIME seconds later.
-		if (_CanShareRecord) StartCoroutine(disableShareButton());
+		// Closes the share window SHARE_TIME seconds later; a new window restarts the timer.
+		if (_CanShareRecord) { StopCoroutine("disableShareButton"); StartCoroutine("disableShareButton"); }
 	}
 
 	public void ActivateListenShare(bool pActive, bool pBlink = false, bool pForceDisable = false)
@@ -94,7 +94,7 @@ public class PostShare : MonoBehaviour
 
 		_CanFade = (_IsListenActive) ? true : false;
 		
-		if (_CanShareListen) StartCoroutine(disableShareButton());
+		if (_CanShareListen) { StopCoroutine("disableShareButton"); StartCoroutine("disableShareButton"); }
 	}
 
 	#region SHARING
@@ -214,8 +214,8 @@ public class PostShare : MonoBehaviour
 		_CanShareListen = false;
 		_IsRecordActive = false;
 		_IsBlinking = false;
-		// The string overload only stops coroutines started by name; the ones here are started
-		// from an IEnumerator, so this call does not reach them.
+		// The string overload only stops coroutines started by name, as the timer is; clearing
+		// _IsBlinking ends a blink.
 		StopCoroutine("disableShareButton");
 		StopCoroutine("BlinkButtons");
 	}

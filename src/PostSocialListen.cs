@@ -44,6 +44,7 @@ public class PostSocialListen : MonoBehaviour
 			Debug.Log("SERVER RESPONSE: " + listen.error);
 			_ReceivedSoundUrl = false;
 		}
+		listen.Dispose();
 	}
 	
 	#region Social 

@@ -37,7 +37,8 @@ public class SimpleAds : Singleton<SimpleAds> {
   public void Initialize() {
     if ( !_IsInitialized ) {
       CreateAdObject();
-      _IsInitialized = true;
+      // Without the shader CreateAdObject builds nothing, and the ads stay off.
+      _IsInitialized = _CompleteObject != null;
     }
   }
 

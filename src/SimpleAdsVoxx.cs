@@ -73,6 +73,8 @@ public class SimpleAdsVoxx : Singleton<SimpleAdsVoxx> {
 
     AdBtn.renderer.material.mainTexture = _CurrentAd.Image;
 
+    // A hide still sliding would end after this show and take the panel away.
+    StopAllCoroutines();
     StartCoroutine( PopupAnim( true ) );
   }
 

@@ -122,10 +122,17 @@ public class SocialManager : Singleton<SocialManager>
 	// Handle the getMe results and trigger the Events
 	private void GetMeResult(string error, FacebookMeResult returnData)
 	{
-		if (OnGetMe != null)
+		if (error != null)
 		{
-			// The error argument is not checked, so on a failed request returnData may not hold
-			// usable names.
+			// A failed request has no names, so the post it was for fails.
+			Debug.Log("Facebook getMe failed: " + error);
+			if (OnPostFailed != null)
+			{
+				OnPostFailed(SocialState.Facebook);
+			}
+		}
+		else if (OnGetMe != null)
+		{
 			OnGetMe(returnData.first_name, returnData.last_name);
 		}
 	}
@@ -227,9 +234,7 @@ public class SocialManager : Singleton<SocialManager>
 		{
 			tiny = "http://" + pUrl;
 		}
-		// The URL is appended without escaping, so characters such as "&" or "?" in it reach the
-		// service unchanged.
-		WWW url = new WWW("http://tinyurl.com/api-create.php?url=" + tiny);
+		WWW url = new WWW("http://tinyurl.com/api-create.php?url=" + WWW.EscapeURL(tiny));
 		while (!url.isDone) { yield return null; }
 		
 		if (url.error == null)

@@ -1523,16 +1523,16 @@ public class TheSoundApp : Singleton<TheSoundApp>
 			if (!Singleton<PopupManager>.Instance.IsAnimating && !Singleton<PopupManager>.Instance.IsPopupShown)
 			{
             	ErrorNetworkNotLoggedIn();
-				return false;
 			}
+			return false;
 		}
         else
         {
 			if (!Singleton<PopupManager>.Instance.IsAnimating && !Singleton<PopupManager>.Instance.IsPopupShown)
 			{
 				ErrorNetwork();
-				return false;
 			}
+			return false;
         }
 
         return true;

@@ -4,8 +4,9 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// One running tween. MoveTo moves transform.position, ScaleTo sets localScale, FadeFrom sets the
-/// alpha of the renderer's "_Color" (only x of the from/to vectors is used). Without loopType
+/// One running tween. MoveTo moves transform.position, ScaleTo sets localScale towards "scale"
+/// (without it the scale stays), FadeFrom sets the alpha of the renderer's "_Color" (only x of the
+/// from/to vectors is used). Without loopType
 /// "pingPong" it ends after "time" seconds, sends "oncomplete" (with "oncompleteparams") to
 /// "oncompletetarget" (default: the target) and removes itself. Several tweens on one object run
 /// side by side; each sends its own oncomplete.
@@ -37,7 +38,8 @@ public class iTween : MonoBehaviour
 
   public static void ScaleTo(GameObject target, Hashtable args)
   {
-    Add(target, args, Kind.Scale, target.transform.localScale, (Vector3)args["amount"]);
+    Vector3 scale = target.transform.localScale;
+    Add(target, args, Kind.Scale, scale, args.ContainsKey("scale") ? (Vector3)args["scale"] : scale);
   }
 
   public static void FadeFrom(GameObject target, Hashtable args)

@@ -329,14 +329,14 @@ public partial class SoundServer
         return Text(sb.ToString());
     }
 
-    // URL shortener: the url argument is the rest of the raw query (the app does not escape it).
+    // URL shortener: a short link for the url argument.
     private Reply Shorten(Request req)
     {
-        int at = req.RawQuery.IndexOf("url=");
-        if (at < 0)
+        string url = req.Arg("url");
+        if (url == null)
             return Text("ERROR missing url");
         string key = "s" + (_shortLinks.Count + 1);
-        _shortLinks[key] = Uri.UnescapeDataString(req.RawQuery.Substring(at + 4));
+        _shortLinks[key] = url;
         return Text("http://" + req.Host + "/" + key);
     }
 }

@@ -317,9 +317,12 @@ namespace UnityEngine
 
   public enum KeyCode { None, Escape, Return, Space, Backspace, Menu }
 
+  public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+
   public struct Touch
   {
     public Vector2 position;
+    public TouchPhase phase;
   }
 
   public static class Input
