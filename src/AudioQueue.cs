@@ -76,27 +76,26 @@ public class AudioQueue : Singleton<AudioQueue> {
 
   public void LoadQueue() {
     FileStream stream = File.Open( QUEUEPATH, FileMode.Open, FileAccess.Read );
-    try {
-      _SoundQueue = Deserialize( stream );
-    } catch ( EndOfStreamException e ) {
-      Debug.LogError( e.Message );
-    } finally {
-      stream.Close();
-    }
+    _SoundQueue = Deserialize( stream );
+    stream.Close();
     Debug.Log( "----- LOAD queue - Count: " + _SoundQueue.Count );
   }
 
   /// <summary>
-  /// Reads the layout Serialize writes. A file cut short inside a length throws
-  /// EndOfStreamException; one cut short inside clip data yields a shorter array.
+  /// Reads the layout Serialize writes. A file cut short inside a length ends the queue with the
+  /// clips read so far; one cut short inside clip data yields a shorter array.
   /// </summary>
   public Queue Deserialize( Stream inputStream ) {
     var reader = new BinaryReader( inputStream );
     Queue list = new Queue();
-    int count = reader.ReadInt32();
-    for ( int i = 0; i < count; ++i ) {
-      int length = reader.ReadInt32();
-      list.Enqueue( reader.ReadBytes( length ) );
+    try {
+      int count = reader.ReadInt32();
+      for ( int i = 0; i < count; ++i ) {
+        int length = reader.ReadInt32();
+        list.Enqueue( reader.ReadBytes( length ) );
+      }
+    } catch ( EndOfStreamException e ) {
+      Debug.LogError( e.Message );
     }
     return list;
   }

@@ -42,18 +42,25 @@ public class AppTests : Harness
       Assert.NotEqual("FineWood", Background());
 
       Panel("MoreBtn", "Watch the movie and find more apps.");
+      EngineLoop.Pause(true);  // no movie on a desktop: no store on resume
+      EngineLoop.Pause(false);
+      Application.platform = RuntimePlatform.Android;
+      Tap("MoreBtn");
       for (int i = 0; i < 2; i++)
       {
         EngineLoop.Pause(true);
         EngineLoop.Pause(false);
       }
+      Application.platform = RuntimePlatform.LinuxPlayer;
       Tap("TopSlideBtn");
       Until(() => Settled() && !Shows("Slideplate") && Shows("UI Root/MainScreen/FavoritesBtn"));
     });
     Assert.Contains("OpenURL: http://app.example\n", printed);
     Assert.Contains("OpenURL: http://app.example/news/", printed);
     Assert.Contains("OpenURL: http://app.example/support/", printed);
-    Assert.Equal(1, Count(printed, "OpenURL: http://www.studio.example"));
+    Assert.Equal(0, Count(printed, "OpenURL: http://www.studio.example"));
+    Assert.Equal(1, Count(printed, "PlayFullScreenMovie: SSpromoSDAndroid.mp4"));
+    Assert.Equal(1, Count(printed, "OpenURL: http://store.example/android"));
 
     // The random theme is kept: the next start draws another of the four.
     string random = Background();

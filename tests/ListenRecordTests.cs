@@ -56,8 +56,10 @@ public class ListenRecordTests : Harness
   public void RecordedSoundReachesServerAsImaAdpcm()
   {
     OpenAccepted("record-a");
+    Server.BusyUploads = 1;  // the first try finds the database busy: the sound stays queued
     RecordAndStop();
     Tap("RecordBtn");
+    Until(() => Shows("DatabaseBusy"));
     Until(() => Shows("RecordCounter/4: 4"));
     byte[] wav = Call("sound/1");
     Assert.Equal(0x11, BitConverter.ToInt16(wav, 20));  // IMA ADPCM

@@ -178,6 +178,13 @@ public class RuleTests : Harness
       var theirs = (VoxxData)bf.Deserialize(f);
       Assert.Equal(("8", "t4-other", "THEIRS", true), (theirs.VoxxId, theirs.UserId, theirs.Name, theirs.RevoxxEnabled));
     }
+
+    // A file cut short in a record keeps the favourites before it and ends the load.
+    byte[] whole = File.ReadAllBytes(Path.Combine(dir, "favorites.dat"));
+    File.WriteAllBytes(Path.Combine(dir, "favorites.dat"), whole.Take(whole.Length - 10).ToArray());
+    Open("t4-fav", true);
+    Assert.False(FavoritesManager.Instance.IsLoading);
+    Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(Favorite)));
   }
 
   [Fact]
@@ -201,6 +208,18 @@ public class RuleTests : Harness
     Assert.Equal(first, Call("sound/1"));
     Assert.Equal(second, Call("sound/2"));
     Assert.Equal(Options.RecordMax - 2, Settings.RecordTokenCount);
+
+    // A file cut short in a length still sends the clips before the cut.
+    using (var w = new BinaryWriter(File.Create(file)))
+    {
+      w.Write(2);
+      w.Write(first.Length);
+      w.Write(first);
+      w.Write((short)0);
+    }
+    Open("t4-queue", true);
+    Until(() => BitConverter.ToInt32(File.ReadAllBytes(file), 0) == 0, 15f);
+    Assert.Equal(first, Call("sound/3"));
   }
 
   [Fact]
@@ -232,6 +251,16 @@ public class RuleTests : Harness
     Wait(0.3f);
     Assert.Contains("T4C: BRIEF", Scene.Screen());
     Until(() => !Shows("T4C"), 2f);
+    Assert.Contains("T4B: OTHER", Scene.Screen());
+
+    // A newer popup of a name replaces one whose lifetime still runs; that lifetime leaves it be.
+    pm.ShowPopup("T4D", "OLD", 0, 1f);
+    Wait(0.4f);
+    pm.ShowPopup("T4D", "NEW");
+    Wait(1f);
+    Assert.Contains("T4D: NEW", Scene.Screen());
+    EngineLoop.Tap(null);
+    Until(() => !Shows("T4D"), 2f);
     Assert.Contains("T4B: OTHER", Scene.Screen());
   }
 

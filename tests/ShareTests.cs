@@ -47,6 +47,10 @@ public class ShareTests : Harness, IDisposable
     TapAwayPopups();
     Tap("TopSlideBtn");
     Until(() => !Shows("SharingFacebookBtn"));
+    Prime31.StandIn.FailNextGetMe = true;  // the profile request fails: so does the post
+    Tap("ListenFacebookBtn");
+    Until(() => Shows("Sharing on Facebook failed."));
+    TapAwayPopups();
     Tap("ListenFacebookBtn");  // the last sound heard, through the share dialog
     Until(() => Log().Contains("description: Test has listened to this Voxx."));
     Assert.Contains("Facebook share (stand-in) link: " + Sound1, Log());
@@ -67,10 +71,39 @@ public class ShareTests : Harness, IDisposable
     Until(() => Shows("Shared on Facebook & Twitter."));
     Assert.Contains("description: Test has recorded a Voxx. Click on the link to hear it.", Log());
     Assert.Contains("Facebook share (stand-in) link: " + Sound1, Log());
-    Assert.Contains("api-create.php?url=" + Sound1, Log());
+    Assert.Contains("api-create.php?url=" + WWW.EscapeURL(Sound1), Log());
     Assert.Contains("Listen to my Voxx now, recorded with #VoxxBoxx http://tinyurl.com/s", Log());
     Until(() => Log().Contains("FACEBOOK post for share-a: " + Sound1));
     Until(() => Log().Contains("Listen to my Voxx! Share a spoken selfie/secret/music/joke #Voxxboxx #siyfs http://tinyurl.com/s"));
+  }
+
+  [Fact]
+  public async Task ShortLinkLeadsToTheWholeAddress()
+  {
+    Open("share-c");
+    string shortLink = null;
+    SocialManager.Instance.OnGetTinyUrl += url => shortLink = url;
+    SocialManager.Instance.ConvertToTinyUrl("server.app.example/sound?id=1&pool=EN");
+    Until(() => shortLink != null);
+    var handler = new HttpClientHandler { Proxy = new System.Net.WebProxy(Environment.GetEnvironmentVariable("http_proxy")), AllowAutoRedirect = false };
+    using (var http = new HttpClient(handler))
+      Assert.Equal("http://server.app.example/sound?id=1&pool=EN", (await http.GetAsync(shortLink)).Headers.Location.ToString());
+  }
+
+  [Fact]
+  public void RecordShareWindowIsNotClosedByTheListenWindowBefore()
+  {
+    ListenRecordTests.UploadAs("share-x");
+    OpenAccepted("share-d");
+    Synced();
+    Tap("ListenBtn");
+    Until(() => Settings.AppState == TheSoundAppState.Playing);
+    Until(() => Settings.AppState == TheSoundAppState.Idle);  // the listen share window opens
+    float closes = Time.time + PostShare.SHARE_TIME;
+    FavoritesTests.RecordAndSend(false);  // the record share window opens after the upload
+    Until(() => Time.time > closes + 0.5f, PostShare.SHARE_TIME + 2f);
+    Tap("ShareRecordBtn");  // still open, with no network chosen: the panel opens for it
+    Assert.True(TheSoundApp.Instance.Share.ShowSharingOptionsDuringRecordShare);
   }
 
   // A device records and sends a sound (sound 1 on a fresh server).

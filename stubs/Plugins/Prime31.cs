@@ -13,13 +13,15 @@ namespace Prime31
   {
     // Set by tests only: the next login (Facebook or Twitter) fails; the switch then resets.
     public static bool FailNextLogin;
+    // Set by tests only: the next getMe fails, as with an expired token; the switch then resets.
+    public static bool FailNextGetMe;
     private static int _tokenCounter;
     private static float _nextAt;
 
     // For tests: both sessions logged out, handlers and the switch cleared.
     public static void Reset()
     {
-      FailNextLogin = false;
+      FailNextLogin = FailNextGetMe = false;
       _nextAt = 0f;
       FacebookCombo.LogOut();
       TwitterCombo.LogOut();
@@ -165,7 +167,9 @@ namespace Prime31
 
     public void getMe(Action<string, FacebookMeResult> completionHandler)
     {
-      StandIn.Raise(() => completionHandler(null, new FacebookMeResult { first_name = "Test", last_name = "User" }));
+      bool fail = StandIn.FailNextGetMe;
+      StandIn.FailNextGetMe = false;
+      StandIn.Raise(() => completionHandler(fail ? "session expired" : null, fail ? null : new FacebookMeResult { first_name = "Test", last_name = "User" }));
     }
   }
 

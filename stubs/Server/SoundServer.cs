@@ -31,6 +31,9 @@ public partial class SoundServer
     private readonly Dictionary<string, string> _shortLinks = new Dictionary<string, string>();
     private double _now;
 
+    // Set by tests: that many uploads find the database busy and get an empty answer.
+    public int BusyUploads;
+
     public SoundServer(SoundServerOptions options)
     {
         _options = options ?? new SoundServerOptions();
@@ -229,6 +232,11 @@ public partial class SoundServer
 
     private Reply Upload(Request req)
     {
+        if (BusyUploads > 0)
+        {
+            BusyUploads--;
+            return Text("");
+        }
         string uid = req.Arg("uid");
         var d = Dev(uid);
         if (d == null)

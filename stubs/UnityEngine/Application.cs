@@ -19,7 +19,8 @@ namespace UnityEngine
 
   public static class Application
   {
-    public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+    // A desktop player; tests may set a phone's.
+    public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
     public static bool isPlaying { get { return true; } }
     public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 

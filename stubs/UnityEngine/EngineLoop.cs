@@ -51,6 +51,7 @@ namespace UnityEngine
       _frameCount = 0;
       Loading = QuitRequested = false;
       PlayerPrefs.ResetCache();
+      Application.platform = RuntimePlatform.LinuxPlayer;
       Microphone.Reset();
     }
 
