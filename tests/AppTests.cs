@@ -211,7 +211,7 @@ public class AppTests : Harness
   }
 
   // What the app printed (Application.OpenURL) while the action ran.
-  static string Printed(Action action)
+  internal static string Printed(Action action)
   {
     TextWriter console = Console.Out;
     var output = new StringWriter();

@@ -254,10 +254,14 @@ public class RuleTests : Harness
     Assert.Contains("T4B: OTHER", Scene.Screen());
 
     // A newer popup of a name replaces one whose lifetime still runs; that lifetime leaves it be.
-    pm.ShowPopup("T4D", "OLD", 0, 1f);
-    Wait(0.4f);
-    pm.ShowPopup("T4D", "NEW");
-    Wait(1f);
+    string printed = AppTests.Printed(() =>
+    {
+      pm.ShowPopup("T4D", "OLD", 0, 1f);
+      Wait(0.4f);
+      pm.ShowPopup("T4D", "NEW");
+      Wait(1f);
+    });
+    Assert.DoesNotContain("Error", printed);
     Assert.Contains("T4D: NEW", Scene.Screen());
     EngineLoop.Tap(null);
     Until(() => !Shows("T4D"), 2f);
