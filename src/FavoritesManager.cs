@@ -110,8 +110,7 @@ public class FavoritesManager : Singleton<FavoritesManager>
 
         _gridBehaviour              = _gridGO.GetComponent<UIGrid>();
 
-        TweenPosition t = _favoritesButton.GetComponent<TweenPosition>();
-        t.enabled = false;
+        _favoritesButton.GetComponent<TweenPosition>().enabled = false;
 
         TweenPosition cam = Camera.main.GetComponent<TweenPosition>();
         EventDelegate del = new EventDelegate(this,"OnCameraMoveFinished");
@@ -323,11 +322,11 @@ public class FavoritesManager : Singleton<FavoritesManager>
             // Quit if limit has been reached
             if (_favorites.Count >= Settings.MaxFavorites)
             {
-                TextInfo p = new TextInfo();
-                p.Position = Settings.MessagePosition;
-                p.Text = Data.GetFavoritesLimitReachedMessage();
+                TextInfo pInfo = new TextInfo();
+                pInfo.Position = Settings.MessagePosition;
+                pInfo.Text = Data.GetFavoritesLimitReachedMessage();
 
-                PopupManager.Instance.ShowPopup("LimitsReached", p, null, 0.0f,0.0f);
+                PopupManager.Instance.ShowPopup("LimitsReached", pInfo, null, 0.0f,0.0f);
 
                 return null;
             }
@@ -335,11 +334,11 @@ public class FavoritesManager : Singleton<FavoritesManager>
             //Show warning that you're close to the cap
             if (_favorites.Count == (Settings.MaxFavorites - 1))
             {
-                TextInfo p = new TextInfo();
-                p.Position = Settings.MessagePosition;
-                p.Text = Data.GetFavoritesLimitAlmostReachedMessage();
+                TextInfo pInfo = new TextInfo();
+                pInfo.Position = Settings.MessagePosition;
+                pInfo.Text = Data.GetFavoritesLimitAlmostReachedMessage();
 
-                PopupManager.Instance.ShowPopup("LimitisAlmostReached", p, null, 0.0f,0.0f);
+                PopupManager.Instance.ShowPopup("LimitisAlmostReached", pInfo, null, 0.0f,0.0f);
             }
         }
 
@@ -391,8 +390,7 @@ public class FavoritesManager : Singleton<FavoritesManager>
             // data is written to "<voxxId>.vx" so Load can find it later.
             if (IsLoading && clipData != null)
             {
-                AudioClip clip                      = Singleton<TheSoundApp>.Instance.aw.CreateAudioClipFromADPCMData(clipData,0);
-                favorite.VoxxData.clip              = clip;
+                favorite.VoxxData.clip              = Singleton<TheSoundApp>.Instance.aw.CreateAudioClipFromADPCMData(clipData,0);
             }
             else if (Singleton<TheSoundApp>.Instance.CachedClipData != null)
             {
@@ -764,7 +762,7 @@ public class FavoritesManager : Singleton<FavoritesManager>
     {
         print("SHOW GRID ANIMATED");
 
-        OnHackHackHackFinished();
+        SlideGridIn();
     }
 
     public IEnumerator ShowFavoriteCellsAfter07SecondsHack()
@@ -781,7 +779,7 @@ public class FavoritesManager : Singleton<FavoritesManager>
     /// example, 4 cells of 200 gives a start height of 2 × 800 + 600 = 2200, which lands back at
     /// zero after a 0.4 s delay.
     /// </summary>
-    public void OnHackHackHackFinished()
+    public void SlideGridIn()
     {
         TweenPosition tweenPos          = _gridGO.GetComponent<TweenPosition>();
         if (tweenPos == null)
@@ -792,8 +790,7 @@ public class FavoritesManager : Singleton<FavoritesManager>
         float cellCount                 = _favorites.Count;
         float gridHeight                = _gridBehaviour.cellHeight * cellCount;
         float additionalHeight          = (3) * _gridBehaviour.cellHeight;
-        Vector3 hackyPos                = new Vector3(0,2f*gridHeight + additionalHeight,0);
-        tweenPos.from                   = hackyPos;
+        tweenPos.from                   = new Vector3(0,2f*gridHeight + additionalHeight,0);
         tweenPos.to                     = Vector3.zero;
 
         tweenPos.duration               = 0.4f;
@@ -819,7 +816,7 @@ public class FavoritesManager : Singleton<FavoritesManager>
     }
 
     /// <summary>
-    /// Uses the same from/to values as OnHackHackHackFinished, played backwards, so the grid leaves
+    /// Uses the same from/to values as SlideGridIn, played backwards, so the grid leaves
     /// along the path it came in on. The count is read now, so deletions change the path.
     /// </summary>
     public void HideGridAnimated()
@@ -835,8 +832,7 @@ public class FavoritesManager : Singleton<FavoritesManager>
         float cellCount                 = _favorites.Count;
         float gridHeight                = _gridBehaviour.cellHeight * cellCount;
         float additionalHeight          = (3) * _gridBehaviour.cellHeight;
-        Vector3 hackyPos                = new Vector3(0,2f*gridHeight + additionalHeight,0);
-        tweenPos.from                   = hackyPos;
+        tweenPos.from                   = new Vector3(0,2f*gridHeight + additionalHeight,0);
         tweenPos.to                     = Vector3.zero;
 
         tweenPos.duration               = 0.4f;
@@ -891,8 +887,7 @@ public class FavoritesManager : Singleton<FavoritesManager>
         // This is half the height ratio used for _cachedGridCellHeightWorldSpace. The target y is
         // one half-cell above world y = -1.
         float worldSpaceCellHeight = (_gridBehaviour.cellHeight / _uiRoot.activeHeight);
-        Vector3 targetPos = new Vector3(curPos.x, -1f + worldSpaceCellHeight, curPos.z);
-        tween.to = targetPos;
+        tween.to = new Vector3(curPos.x, -1f + worldSpaceCellHeight, curPos.z);
         tween.duration = 0.2f;
         tween.tweenFactor = 0.0f;
         tween.PlayForward();
@@ -928,8 +923,7 @@ public class FavoritesManager : Singleton<FavoritesManager>
                 Vector3 currentPos = fav.transform.position;
                 tween.from = currentPos;
                 tween.worldSpace = false;
-                Vector3 targetPos = new Vector3(currentPos.x, currentPos.y + 2000, currentPos.z);
-                tween.to = targetPos;
+                tween.to = new Vector3(currentPos.x, currentPos.y + 2000, currentPos.z);
                 tween.duration = 0.3f;
                 tween.tweenFactor = 0.0f;
                 tween.PlayForward();
@@ -996,13 +990,13 @@ public class FavoritesManager : Singleton<FavoritesManager>
         ButtonInfo[] buttons            = new ButtonInfo[] { yBtn, nBtn };
 
         //Construct popup
-        TextInfo p                      = new TextInfo();
-        p.Position                      = Settings.MessagePosition;
-        p.Text                          = Data.GetDeleteWarning();
-        yBtn.Callback                   = (MouseHandler)RequestDeleteFromPopup;
-        nBtn.Callback                   = (MouseHandler)OnCancelDelete;
+        TextInfo pInfo                  = new TextInfo();
+        pInfo.Position                  = Settings.MessagePosition;
+        pInfo.Text                      = Data.GetDeleteWarning();
+        yBtn.Callback                   = RequestDeleteFromPopup;
+        nBtn.Callback                   = OnCancelDelete;
 
-        PopupManager.Instance.ShowPopup("DeletePopup",p, buttons,0.0f,0.0f);
+        PopupManager.Instance.ShowPopup("DeletePopup",pInfo, buttons,0.0f,0.0f);
 
 
 
@@ -1196,7 +1190,7 @@ public class FavoritesManager : Singleton<FavoritesManager>
     /// </summary>
     private void GetNewestVoxxEnabledAndReVoxxEnabled(WWW wwwEvaluate)
     {
-            byte[] _data                                                = wwwEvaluate.bytes;
+            byte[] data                                                 = wwwEvaluate.bytes;
             // A 2-byte reply is taken as the answer for a single favorite. That can come from
             // ReevaluateFavorite, or from ReevaluateFavorites when the list holds exactly one
             // entry.
@@ -1221,10 +1215,10 @@ public class FavoritesManager : Singleton<FavoritesManager>
                 //There is only 2 bytes from server which means we only need 2 values.
                 Favorite favorite                                       = _favorites[favCount -1];
 
-                bool newestVoxxEnabled                                  = _data[0] == (byte)'1'; 
+                bool newestVoxxEnabled                                  = data[0] == '1'; 
                 favorite.GetNewestVoxxFromUserEnabled                   = newestVoxxEnabled;
 
-                bool revoxxEnabled                                      = _data[1] == (byte)'1'; 
+                bool revoxxEnabled                                      = data[1] == '1'; 
                 favorite.ReVoxxEnabled                                  = revoxxEnabled;
 
                 //Apply to all other at index
@@ -1248,8 +1242,8 @@ public class FavoritesManager : Singleton<FavoritesManager>
                 // case the loop does nothing.
                 for(int i = 0; i < favCount; i++)
                 {
-                    _favorites[i].GetNewestVoxxFromUserEnabled          = (_data[2*i] == (byte)'1'); 
-                    _favorites[i].ReVoxxEnabled                         = (_data[2*i + 1] == (byte)'1');
+                    _favorites[i].GetNewestVoxxFromUserEnabled          = (data[2*i] == '1'); 
+                    _favorites[i].ReVoxxEnabled                         = (data[2*i + 1] == '1');
                 }
             }
     }
@@ -1281,7 +1275,6 @@ public class FavoritesManager : Singleton<FavoritesManager>
         }
 
         WWWForm form                                                = new WWWForm();
-        BinaryFormatter stringWriter                                = new BinaryFormatter();
         TextWriter tw                                               = new StringWriter();
         
             tw.Write(favorite.VoxxData.UserId);
@@ -1318,7 +1311,6 @@ public class FavoritesManager : Singleton<FavoritesManager>
         }
 
         WWWForm form                                = new WWWForm();
-        BinaryFormatter stringWriter                = new BinaryFormatter();
         TextWriter tw                               = new StringWriter();
         // The request body is "userId,voxxId;" repeated once per favorite, in list order. The
         // reply is matched back to favorites by position, so this order must stay the same as
