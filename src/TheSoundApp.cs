@@ -90,7 +90,7 @@ public class TheSoundApp : Singleton<TheSoundApp>
     Font fontText;
     GUIStyle style = new GUIStyle();
 
-    float animation_red = 1f;
+    float animationTimer = 1f;
     float animation_green = 0f;
 
     bool bOptions = false;
@@ -139,9 +139,8 @@ public class TheSoundApp : Singleton<TheSoundApp>
         Settings.Save();
 
         StartCoroutine(GetInitDataFromServer());
-		// unchecked -1 equals SleepTimeout.NeverSleep, which keeps the screen on while recording
-		// and listening.
-		Screen.sleepTimeout = unchecked((int)0xffffffff);
+		// SleepTimeout.NeverSleep keeps the screen on while recording and listening.
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
     	AudioUploader.Initialize();
 
@@ -253,7 +252,7 @@ public class TheSoundApp : Singleton<TheSoundApp>
             case TheSoundAppState.Ready:
             case TheSoundAppState.ReplyReady:
                 // Ready for sending, so RED is pulsing slowly.
-                goLightRed.light.intensity = 1f + Mathf.Sin(animation_red * Mathf.PI * 5);
+                goLightRed.light.intensity = 1f + Mathf.Sin(animationTimer * Mathf.PI * 5);
                 RecordMaterial.mainTexture = RecordTextures[1];
                 goLightGreen.light.intensity = 0;
                 ListenMaterial.mainTexture = ListenTextures[0];
@@ -262,7 +261,7 @@ public class TheSoundApp : Singleton<TheSoundApp>
                 goLightRed.light.intensity = 0;
                 RecordMaterial.mainTexture = RecordTextures[0];
                 // Downloading, so GREEN is pulsing fast.
-                goLightGreen.light.intensity =  1f + Mathf.Sin(animation_red * Mathf.PI * 10);
+                goLightGreen.light.intensity =  1f + Mathf.Sin(animationTimer * Mathf.PI * 10);
                 ListenMaterial.mainTexture = ListenTextures[1];
                 break;
             case TheSoundAppState.PrepareRecording:
@@ -286,11 +285,11 @@ public class TheSoundApp : Singleton<TheSoundApp>
             case TheSoundAppState.UploadingReply:
                 goLightGreen.light.intensity = 0;
                 ListenMaterial.mainTexture = ListenTextures[0];
-                // The pulse runs for 10 s after sending starts, because animation_red is reset
+                // The pulse runs for 10 s after sending starts, because animationTimer is reset
                 // when Send is pressed. After that the record texture stays off.
-                if (animation_red < 10f)
+                if (animationTimer < 10f)
                 {
-                    goLightRed.light.intensity = 1f + Mathf.Sin(animation_red * Mathf.PI * 10);
+                    goLightRed.light.intensity = 1f + Mathf.Sin(animationTimer * Mathf.PI * 10);
                     if (goLightRed.light.intensity > 0.5f)
                     {
                         RecordMaterial.mainTexture = RecordTextures[1];
@@ -315,9 +314,9 @@ public class TheSoundApp : Singleton<TheSoundApp>
             case TheSoundAppState.Deleting:
                 goLightGreen.light.intensity = 0;
                 ListenMaterial.mainTexture = ListenTextures[0];
-                if (animation_red < 1f)
+                if (animationTimer < 1f)
                 {
-                    goLightRed.light.intensity = 1f + Mathf.Sin(animation_red * Mathf.PI * 10);
+                    goLightRed.light.intensity = 1f + Mathf.Sin(animationTimer * Mathf.PI * 10);
                     if (goLightRed.light.intensity > 0.5f)
                     {
                         RecordMaterial.mainTexture = RecordTextures[1];
@@ -578,7 +577,7 @@ public class TheSoundApp : Singleton<TheSoundApp>
         // ---------------
         // Process Input
 
-        animation_red += Time.deltaTime;
+        animationTimer += Time.deltaTime;
 		
         if (Input.GetMouseButtonDown(0) && CanPressButtons && !Singleton<FavoritesManager>.Instance.FavoritesPanelsVisible)
         {
@@ -662,7 +661,7 @@ public class TheSoundApp : Singleton<TheSoundApp>
 	                        // Only send over the network when we're connected to a Wifi access point or via 3G.
 	                        if (Singleton<ConnectionRate>.Instance.IsConnected())
 	                        {
-	                            animation_red = 0f;
+	                            animationTimer = 0f;
 	                            Singleton<SoundManager>.Instance.PlaySound(SoundManager.SoundType.Key);
 	
 	                            // Check type of record (regular/reply)
@@ -701,7 +700,7 @@ public class TheSoundApp : Singleton<TheSoundApp>
 	                    else if (Settings.AppState == TheSoundAppState.Keep)
 	                    {
 	                        Singleton<SoundManager>.Instance.PlaySound(SoundManager.SoundType.Key);
-	                        animation_red = 0f;
+	                        animationTimer = 0f;
 	                        Settings.AppState = TheSoundAppState.Deleting;
 	                        audio.Stop();
 	                    }
@@ -790,9 +789,9 @@ public class TheSoundApp : Singleton<TheSoundApp>
         }
         else if (Settings.AppState == TheSoundAppState.Deleting)
         {
-            // animation_red was reset when deleting began, so this holds the Deleting state for
+            // animationTimer was reset when deleting began, so this holds the Deleting state for
             // about one second.
-            if (animation_red > 1f)
+            if (animationTimer > 1f)
             {
                 Settings.AppState = TheSoundAppState.Idle;
                 Singleton<SoundManager>.Instance.PlaySound(SoundManager.SoundType.Bip);
@@ -967,12 +966,12 @@ public class TheSoundApp : Singleton<TheSoundApp>
                         Share.ActivateRecordShare(true, false, false);
 
                         // Check if this is a favorite, if it is, reevaluate the favorite badges.
-                        Favorite ff = Singleton<FavoritesManager>.Instance.GetActiveFavorite();
+                        Favorite activeFavorite = Singleton<FavoritesManager>.Instance.GetActiveFavorite();
                         // The active favourite is re-evaluated only when the clip that played is a
                         // different voxx.
-                        if (ff != null && ff.VoxxData.VoxxId != CurrentClipVoxxId)
+                        if (activeFavorite != null && activeFavorite.VoxxData.VoxxId != CurrentClipVoxxId)
                         {
-                            Singleton<FavoritesManager>.Instance.ReevaluateFavorite(ff);
+                            Singleton<FavoritesManager>.Instance.ReevaluateFavorite(activeFavorite);
                         }
                     }
                     else
@@ -1544,8 +1543,7 @@ public class TheSoundApp : Singleton<TheSoundApp>
 
     public GameObject PickObject(Vector2 screenpos, out RaycastHit hit)
     {
-        Vector3 screenPosition = screenpos;
-        Ray ray = Camera.main.ScreenPointToRay(screenPosition);
+        Ray ray = Camera.main.ScreenPointToRay(screenpos);
         if (Physics.Raycast(ray, out hit))
         {
             return hit.collider.gameObject;
@@ -1643,14 +1641,14 @@ public class TheSoundApp : Singleton<TheSoundApp>
     int GetVoxxIdAndUserIdAndRatingFromWWW(WWW wwwNextVoxx, int offset)
     {
         // get lenght voxx id
-        int voxxidlength = (int)wwwNextVoxx.bytes[offset];
+        int voxxidlength = wwwNextVoxx.bytes[offset];
 
         byte[] bytesarr = new byte[voxxidlength];
         Array.Copy(wwwNextVoxx.bytes, offset + 1, bytesarr, 0, voxxidlength);
         CurrentClipVoxxId = System.Text.Encoding.Default.GetString(bytesarr);
 
         // get lenght user id
-        int useridlength = (int)wwwNextVoxx.bytes[offset + 1 + voxxidlength];
+        int useridlength = wwwNextVoxx.bytes[offset + 1 + voxxidlength];
 
         bytesarr = new byte[useridlength];
 
@@ -1669,9 +1667,7 @@ public class TheSoundApp : Singleton<TheSoundApp>
         CurrentClipRating = rating;
 
         // Offset the voxxid and user id
-        int newoffset = offset + 1 + voxxidlength + 1 + useridlength + ratinglength;
-
-        return newoffset;
+        return offset + 1 + voxxidlength + 1 + useridlength + ratinglength;
     }
 
     /// <summary>
@@ -1835,17 +1831,16 @@ public class TheSoundApp : Singleton<TheSoundApp>
             byte[] shortBytes = new byte[2];
 
             Array.Copy(wwwNextVoxx.bytes, 0 + offset, shortBytes, 0, 2);
-            int currentListen = BitConverter.ToInt16(shortBytes, 0);
-            int diff = currentListen - Settings.ListenTokenCount;
-            Settings.ListenTokenCount = currentListen;
+            int tokenCount = BitConverter.ToInt16(shortBytes, 0);
+            int diff = tokenCount - Settings.ListenTokenCount;
+            Settings.ListenTokenCount = tokenCount;
 
             Debug.Log("New listen token count: " + Settings.ListenTokenCount + "(gained " + diff + ").");
 
             Array.Copy(wwwNextVoxx.bytes, 2 + offset, shortBytes, 0, 2);
-            // The variable is reused for the record count here; its name does not mean listen.
-            currentListen = BitConverter.ToInt16(shortBytes, 0);
-            diff = currentListen - Settings.RecordTokenCount;
-            Settings.RecordTokenCount = currentListen;
+            tokenCount = BitConverter.ToInt16(shortBytes, 0);
+            diff = tokenCount - Settings.RecordTokenCount;
+            Settings.RecordTokenCount = tokenCount;
 
             Debug.Log("New record token count: " + Settings.RecordTokenCount + "(gained " + diff + ").");
 
