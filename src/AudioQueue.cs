@@ -87,17 +87,17 @@ public class AudioQueue : Singleton<AudioQueue> {
   /// </summary>
   public Queue Deserialize( Stream inputStream ) {
     var reader = new BinaryReader( inputStream );
-    Queue list = new Queue();
+    Queue queue = new Queue();
     try {
       int count = reader.ReadInt32();
       for ( int i = 0; i < count; ++i ) {
         int length = reader.ReadInt32();
-        list.Enqueue( reader.ReadBytes( length ) );
+        queue.Enqueue( reader.ReadBytes( length ) );
       }
     } catch ( EndOfStreamException e ) {
       Debug.LogError( e.Message );
     }
-    return list;
+    return queue;
   }
 
   public void PostSound( byte[] data ) {

@@ -95,15 +95,15 @@ public class Favorite : MonoBehaviour {
 	
 	public void ShowRemoveCellBtn () {
 		// Alpha 0 hides the remove button without disabling it, so it may still take input.
-		Color prevCol = Color.white;
-		prevCol.a = 1;
-		_removeFavoriteCellBtn.GetComponent<UISprite>().color = prevCol;
+		Color color = Color.white;
+		color.a = 1;
+		_removeFavoriteCellBtn.GetComponent<UISprite>().color = color;
 	}
 	
 	public void HideRemoveCellBtn () {
-		Color prevCol = Color.white;
-		prevCol.a = 0;
-		_removeFavoriteCellBtn.GetComponent<UISprite>().color = prevCol;
+		Color color = Color.white;
+		color.a = 0;
+		_removeFavoriteCellBtn.GetComponent<UISprite>().color = color;
 	}
 
 	/// <summary>

@@ -156,7 +156,7 @@ public class PopupManager : Singleton<PopupManager> {
 
     popup.PopupGO = go;
     NGUITools.BringForward( go );
-    go.transform.position = new Vector3( 0f, -1f, 0f );
+    go.transform.position = _downPos;
     go.transform.parent = _uiPopupPanel.transform;
     go.transform.localScale = Vector3.one;
 
@@ -172,10 +172,10 @@ public class PopupManager : Singleton<PopupManager> {
     int buttonCount = ( pButtons != null ? pButtons.Length : 0 );
 
     //Container - collider is attached..important to stop clickthrough 
-    GameObject go1 = go.transform.FindChild( "PopupBackground" ).gameObject;
+    GameObject popupBackground = go.transform.FindChild( "PopupBackground" ).gameObject;
 
-    if ( go1 != null ) {
-      UISprite background = go1.GetComponent<UISprite>();
+    if ( popupBackground != null ) {
+      UISprite background = popupBackground.GetComponent<UISprite>();
 
       //force the popup to stay within camera bounds
       //had to hard code this, because for some reason we need to set the the left and right anchors of the sprite to NULL then reset it, AND forcefully call updateAnchor(), YOU MUST DO THIS
@@ -192,21 +192,21 @@ public class PopupManager : Singleton<PopupManager> {
       var heightScale = ( bgHeight * 2f ) / _uiRoot.activeHeight;
 
       //now set the position up a little over half its height
-      var upPos = (float)( -1f + heightScale );
+      var upPos = -1f + heightScale;
 
       // Example: a background 200 px high with activeHeight 800 gives heightScale 0.5, so the
       // popup slides from y = -1 to y = -0.5.
       popup.UpPos = new Vector3( 0f, upPos, 0f );
 
       //Message label
-      UILabel message = go1.transform.FindChild( "Message" ).GetComponent<UILabel>();
+      UILabel message = popupBackground.transform.FindChild( "Message" ).GetComponent<UILabel>();
 
       if ( message ) {
         message.text = pMessage.Text;
 
         // With no buttons the message stretches down to 10% above the background's bottom edge.
         if ( buttonCount == 0 ) {
-          message.bottomAnchor.target = go1.transform;
+          message.bottomAnchor.target = popupBackground.transform;
           message.bottomAnchor.relative = 0.1f;
         }
       }
@@ -219,15 +219,15 @@ public class PopupManager : Singleton<PopupManager> {
       if ( buttonCount > 2 )
         Debug.LogError( "PopupManager class was not made to handle more than 2 buttons, sorry" );
 
-      Transform tranMiddle = go1.transform.FindChild( "BtnMiddle" );
+      Transform tranMiddle = popupBackground.transform.FindChild( "BtnMiddle" );
       if ( tranMiddle )
         tranMiddle.gameObject.SetActive( false );
 
-      Transform tranLeft = go1.transform.FindChild( "BtnLeft" );
+      Transform tranLeft = popupBackground.transform.FindChild( "BtnLeft" );
       if ( tranLeft )
         tranLeft.gameObject.SetActive( false );
 
-      Transform tranRight = go1.transform.FindChild( "BtnRight" );
+      Transform tranRight = popupBackground.transform.FindChild( "BtnRight" );
       if ( tranRight )
         tranRight.gameObject.SetActive( false );
 
@@ -239,12 +239,12 @@ public class PopupManager : Singleton<PopupManager> {
     // middle slot.
     if ( pButtons.Length == 2 ) {
       //disable center button
-      Transform tranMiddle = go1.transform.FindChild( "BtnMiddle" );
+      Transform tranMiddle = popupBackground.transform.FindChild( "BtnMiddle" );
       if ( tranMiddle )
         tranMiddle.gameObject.SetActive( false );
 
       //LEFT button (new)
-      Transform tranNewLeft = go1.transform.FindChild( "BtnLeft" );
+      Transform tranNewLeft = popupBackground.transform.FindChild( "BtnLeft" );
       if ( tranNewLeft ) {
         UILabel lblCon = tranNewLeft.GetComponentInChildren<UILabel>();
         if ( lblCon != null ) {
@@ -261,7 +261,7 @@ public class PopupManager : Singleton<PopupManager> {
       }
 
       //RIGHT button (confirm)
-      Transform tranNewRight = go1.transform.FindChild( "BtnRight" );
+      Transform tranNewRight = popupBackground.transform.FindChild( "BtnRight" );
       if ( tranNewRight ) {
         UILabel lblCon = tranNewRight.GetComponentInChildren<UILabel>();
         if ( lblCon != null ) {
@@ -270,23 +270,23 @@ public class PopupManager : Singleton<PopupManager> {
 
         UIButton btn = tranNewRight.GetComponent<UIButton>();
         if ( btn != null && pButtons[1].Callback != null ) {
-          EventDelegate e1 = new EventDelegate( pButtons[1].Callback.Target as MonoBehaviour, pButtons[1].Callback.Method.Name );
-          btn.onClick.Add( e1 );
+          EventDelegate e = new EventDelegate( pButtons[1].Callback.Target as MonoBehaviour, pButtons[1].Callback.Method.Name );
+          btn.onClick.Add( e );
         }
       }
     } else if ( pButtons.Length == 1 ) {
       //disable left button
-      Transform tranLeft = go1.transform.FindChild( "BtnLeft" );
+      Transform tranLeft = popupBackground.transform.FindChild( "BtnLeft" );
       if ( tranLeft )
         tranLeft.gameObject.SetActive( false );
 
       //disable right button
-      Transform tranRight = go1.transform.FindChild( "BtnRight" );
+      Transform tranRight = popupBackground.transform.FindChild( "BtnRight" );
       if ( tranRight )
         tranRight.gameObject.SetActive( false );
 
       //CENTER button 
-      Transform tranMiddle = go1.transform.FindChild( "BtnMiddle" );
+      Transform tranMiddle = popupBackground.transform.FindChild( "BtnMiddle" );
 
       if ( tranMiddle ) {
         UILabel lblCon = tranMiddle.GetComponentInChildren<UILabel>();

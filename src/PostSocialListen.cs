@@ -103,12 +103,12 @@ public class PostSocialListen : MonoBehaviour
 			title = "Listen to this Voxx";
 		}
 		
-		// Passed as the post's url argument, while the sound link goes in the link argument.
-		string url = "VoxxBoxx";
+		// Passed as the post's name, while the sound link goes in the link argument.
+		string postName = "VoxxBoxx";
 		string image = "http://images.example/icon.png?v=" + Settings.Version;
 		string link = _ListenAudioUrl;
 		
-		SocialManager.Instance.PostWithLinkToFacebook(url, title, message, image, link);
+		SocialManager.Instance.PostWithLinkToFacebook(postName, title, message, image, link);
 	}
 	
 	private IEnumerator DelayFacebookPost()

@@ -130,11 +130,11 @@ public class PostSocialSound : MonoBehaviour
 			title = "Listen to my Voxx";
 		}
 		
-		string url = "VoxxBoxx";
+		string postName = "VoxxBoxx";
 		string image = "http://images.example/icon.png?v=" + Settings.Version;
 		string link = _AudioUrl;
 		
-		SocialManager.Instance.PostWithLinkToFacebook(url, title, message, image, link);
+		SocialManager.Instance.PostWithLinkToFacebook(postName, title, message, image, link);
 	}
 
 	public void PostToTwitter(string pAudioUrl)

@@ -61,40 +61,39 @@ public class SimpleAds : Singleton<SimpleAds> {
     _BgObject.name = "AdBackground";
     // Each plane's MeshCollider is swapped for a BoxCollider sized in the plane's local units.
     Destroy( _BgObject.GetComponent<MeshCollider>() );
-    var bbCollider = _BgObject.AddComponent<BoxCollider>() as BoxCollider;
-    bbCollider.size = new Vector3( 1f, 1f, 1f );
+    var bgCollider = _BgObject.AddComponent<BoxCollider>();
+    bgCollider.size = new Vector3( 1f, 1f, 1f );
     _BgObject.transform.parent = _CompleteObject.transform;
     // Local z sets the layering in front of the camera: background at 2, ad at 1 and close button
     // at 0.75, the nearest.
     _BgObject.transform.localPosition = new Vector3( 0f, 0f, 2f );
     _BgObject.transform.localScale = new Vector3( 15f, 15f, 0.1f );
-    var bbMat = new Material( _Shader );
-    bbMat.color = new Color( Color.black.r, Color.black.g, Color.black.b, BgOpacity );
-    _BgObject.renderer.material = bbMat;
+    var bgMat = new Material( _Shader );
+    bgMat.color = new Color( Color.black.r, Color.black.g, Color.black.b, BgOpacity );
+    _BgObject.renderer.material = bgMat;
 
     //Add-------------------------------------------------------
     _AdObject = GameObject.CreatePrimitive( PrimitiveType.Plane );
     _AdObject.name = "AdObject";
     Destroy( _AdObject.GetComponent<MeshCollider>() );
-    var boxCollider = _AdObject.AddComponent<BoxCollider>() as BoxCollider;
+    var boxCollider = _AdObject.AddComponent<BoxCollider>();
     boxCollider.size = new Vector3( 1f, 1f, 0.1f );
 
-    var adBtn = _AdObject.AddComponent<SimpleButton>() as SimpleButton;
+    var adBtn = _AdObject.AddComponent<SimpleButton>();
     adBtn.OnMouseClicked += AdClicked;
 
     _AdObject.transform.parent = _CompleteObject.transform;
     _AdObject.transform.localPosition = new Vector3( 0f, 0f, 1f );
     _AdObject.transform.localScale = AdScale;
-    var mat = new Material( _Shader );
-    _AdObject.renderer.material = mat;
+    _AdObject.renderer.material = new Material( _Shader );
 
     //Close Button-----------------------------------------------------
     _CloseObject = GameObject.CreatePrimitive( PrimitiveType.Plane );
     _CloseObject.name = "CloseBtn";
     Destroy( _CloseObject.GetComponent<MeshCollider>() );
-    var closeCollider = _CloseObject.AddComponent<BoxCollider>() as BoxCollider;
+    var closeCollider = _CloseObject.AddComponent<BoxCollider>();
     closeCollider.size = new Vector3( 1.5f, 1.5f, 0.1f );
-    var closeBtn = _CloseObject.AddComponent<SimpleButton>() as SimpleButton;
+    var closeBtn = _CloseObject.AddComponent<SimpleButton>();
     closeBtn.OnMouseClicked += CloseClicked;
     _CloseObject.transform.parent = _CompleteObject.transform;
     // Offset by half of AdScale on x and y; for example, AdScale (2, 3, 1) puts it at (1, 1.5,

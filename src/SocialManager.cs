@@ -229,24 +229,24 @@ public class SocialManager : Singleton<SocialManager>
 	// Do the necessary coroutine network calls for the TinyURL webservice
 	private IEnumerator GetTinyUrl(string pUrl)
 	{
-		string tiny = pUrl;
+		string longUrl = pUrl;
 		if (!pUrl.Contains("http://") && !pUrl.Contains("https://"))
 		{
-			tiny = "http://" + pUrl;
+			longUrl = "http://" + pUrl;
 		}
-		WWW url = new WWW("http://tinyurl.com/api-create.php?url=" + WWW.EscapeURL(tiny));
-		while (!url.isDone) { yield return null; }
+		WWW request = new WWW("http://tinyurl.com/api-create.php?url=" + WWW.EscapeURL(longUrl));
+		while (!request.isDone) { yield return null; }
 		
-		if (url.error == null)
+		if (request.error == null)
 		{
-			Debug.Log("URL: " + url.text);
+			Debug.Log("URL: " + request.text);
 			if (OnGetTinyUrl != null)
 			{
-				OnGetTinyUrl(url.text);
+				OnGetTinyUrl(request.text);
 			}
 		} else
 		{
-			Debug.Log("URL Error: " + url.error);
+			Debug.Log("URL Error: " + request.error);
 			if (OnGetTinyUrl != null)
 			{
 				// Subscribers get the literal "ERROR" in place of a short link and must check for
