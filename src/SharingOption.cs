@@ -84,9 +84,7 @@ public class SharingOption : MonoBehaviour
         }
         else
         {
-            // On first launch 0 is written, which this code treats as SocialState.None since the
-            // state is stored as its int value.
-            PlayerPrefs.SetInt("social_state", 0);
+            PlayerPrefs.SetInt("social_state", (int)SocialState.None);
             PlayerPrefs.Save();
         }
     }

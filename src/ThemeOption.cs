@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Background theme picker. ThemeState values double as indexes into ThemeResourceNames and
-/// AllButtons, with Random as the fifth entry at index 4.
+/// _LedMaterials, with Random as the fifth entry at index 4.
 /// </summary>
 public class ThemeOption : Singleton<ThemeOption>
 {
@@ -25,10 +25,10 @@ public class ThemeOption : Singleton<ThemeOption>
 
     public float TimeBetweenThemes;
 
-    private Material[] AllButtons = new Material[5];
+    private Material[] _LedMaterials = new Material[5];
     private bool _IsCurrentyEnabled;
     private bool _CanFade;
-    private ThemeState _CurrentRandom;
+    private ThemeState _ThemeBeforeRandom;
 
     private IEnumerator Start()
     {
@@ -51,8 +51,8 @@ public class ThemeOption : Singleton<ThemeOption>
         }
         else
         {
-            SetBackgroundMaterial(0);
-            PlayerPrefs.SetInt("theme_state", 0);
+            SetBackgroundMaterial((int)ThemeState.FineWood);
+            PlayerPrefs.SetInt("theme_state", (int)ThemeState.FineWood);
             PlayerPrefs.Save();
         }
 
@@ -64,34 +64,34 @@ public class ThemeOption : Singleton<ThemeOption>
         HackerBtn.OnMouseClicked += OnHackerClicked;
         RandomBtn.OnMouseClicked += OnRandomClicked;
 
-        AllButtons[0] = FineWoodBtn.transform.FindChild("Led").GetComponent<Renderer>().material;
-        AllButtons[1] = SubmarineBtn.transform.FindChild("Led").GetComponent<Renderer>().material;
-        AllButtons[2] = DivaBtn.transform.FindChild("Led").GetComponent<Renderer>().material;
-        AllButtons[3] = HackerBtn.transform.FindChild("Led").GetComponent<Renderer>().material;
-        AllButtons[4] = RandomBtn.transform.FindChild("Led").GetComponent<Renderer>().material;
+        _LedMaterials[0] = FineWoodBtn.transform.FindChild("Led").GetComponent<Renderer>().material;
+        _LedMaterials[1] = SubmarineBtn.transform.FindChild("Led").GetComponent<Renderer>().material;
+        _LedMaterials[2] = DivaBtn.transform.FindChild("Led").GetComponent<Renderer>().material;
+        _LedMaterials[3] = HackerBtn.transform.FindChild("Led").GetComponent<Renderer>().material;
+        _LedMaterials[4] = RandomBtn.transform.FindChild("Led").GetComponent<Renderer>().material;
 
 
         // The same saved state is read a second time only to light the matching LED, since
-        // AllButtons is filled only after the wait.
+        // _LedMaterials is filled only after the wait.
         if (PlayerPrefs.HasKey("theme_state"))
         {
             Settings.MyThemeState = (ThemeState)PlayerPrefs.GetInt("theme_state");
             switch (Settings.MyThemeState)
             {
                 case ThemeState.FineWood:
-                    AllButtons[0].mainTexture = LedTextures[1];
+                    _LedMaterials[0].mainTexture = LedTextures[1];
                     break;
                 case ThemeState.Submarine:
-                    AllButtons[1].mainTexture = LedTextures[1];
+                    _LedMaterials[1].mainTexture = LedTextures[1];
                     break;
                 case ThemeState.Diva:
-                    AllButtons[2].mainTexture = LedTextures[1];
+                    _LedMaterials[2].mainTexture = LedTextures[1];
                     break;
                 case ThemeState.Hacker:
-                    AllButtons[3].mainTexture = LedTextures[1];
+                    _LedMaterials[3].mainTexture = LedTextures[1];
                     break;
                 case ThemeState.Random:
-                    AllButtons[4].mainTexture = LedTextures[1];
+                    _LedMaterials[4].mainTexture = LedTextures[1];
                     break;
             }
         }
@@ -148,7 +148,7 @@ public class ThemeOption : Singleton<ThemeOption>
         if (Settings.MyThemeState != ThemeState.FineWood)
         {
             ResetLeds();
-            AllButtons[0].mainTexture = LedTextures[1];
+            _LedMaterials[0].mainTexture = LedTextures[1];
             SetBackgroundMaterial((int)ThemeState.FineWood);
             Settings.MyThemeState = ThemeState.FineWood;
             PlayerPrefs.SetInt("theme_state", (int)Settings.MyThemeState);
@@ -164,7 +164,7 @@ public class ThemeOption : Singleton<ThemeOption>
         if (Settings.MyThemeState != ThemeState.Submarine)
         {
             ResetLeds();
-            AllButtons[1].mainTexture = LedTextures[1];
+            _LedMaterials[1].mainTexture = LedTextures[1];
             SetBackgroundMaterial((int)ThemeState.Submarine);
             Settings.MyThemeState = ThemeState.Submarine;
             PlayerPrefs.SetInt("theme_state", (int)Settings.MyThemeState);
@@ -180,7 +180,7 @@ public class ThemeOption : Singleton<ThemeOption>
         if (Settings.MyThemeState != ThemeState.Diva)
         {
             ResetLeds();
-            AllButtons[2].mainTexture = LedTextures[1];
+            _LedMaterials[2].mainTexture = LedTextures[1];
             SetBackgroundMaterial((int)ThemeState.Diva);
             Settings.MyThemeState = ThemeState.Diva;
             PlayerPrefs.SetInt("theme_state", (int)Settings.MyThemeState);
@@ -196,7 +196,7 @@ public class ThemeOption : Singleton<ThemeOption>
         if (Settings.MyThemeState != ThemeState.Hacker)
         {
             ResetLeds();
-            AllButtons[3].mainTexture = LedTextures[1];
+            _LedMaterials[3].mainTexture = LedTextures[1];
             SetBackgroundMaterial((int)ThemeState.Hacker);
             Settings.MyThemeState = ThemeState.Hacker;
             PlayerPrefs.SetInt("theme_state", (int)Settings.MyThemeState);
@@ -206,7 +206,7 @@ public class ThemeOption : Singleton<ThemeOption>
     }
 
     /// <summary>
-    /// _CurrentRandom stores the theme that was active before Random was chosen.
+    /// _ThemeBeforeRandom stores the theme that was active before Random was chosen.
     /// </summary>
     private void OnRandomClicked() 
     {
@@ -215,8 +215,8 @@ public class ThemeOption : Singleton<ThemeOption>
         if (Settings.MyThemeState != ThemeState.Random)
         {
             ResetLeds();
-            AllButtons[4].mainTexture = LedTextures[1];
-            _CurrentRandom = Settings.MyThemeState;
+            _LedMaterials[4].mainTexture = LedTextures[1];
+            _ThemeBeforeRandom = Settings.MyThemeState;
             Settings.MyThemeState = ThemeState.Random;
             PlayerPrefs.SetInt("theme_state", (int)Settings.MyThemeState);
             PlayerPrefs.Save();
@@ -230,9 +230,9 @@ public class ThemeOption : Singleton<ThemeOption>
     /// </summary>
     private void ResetLeds()
     {
-        for (int pI = 0; pI < AllButtons.Length; pI++)
+        for (int pI = 0; pI < _LedMaterials.Length; pI++)
         {
-            AllButtons[pI].mainTexture = LedTextures[0];
+            _LedMaterials[pI].mainTexture = LedTextures[0];
         }
     }
 
