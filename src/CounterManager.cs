@@ -26,11 +26,9 @@ public class CounterManager : MonoBehaviour
     {
         for (int pI = 0; pI < MAX_DIGITS; pI++)
         {
-            TextMesh pTemp = RecordCounter.FindChild((pI + 1).ToString()).GetComponent<TextMesh>();
-            RecordTextArr.Add(pTemp);
+            RecordTextArr.Add(RecordCounter.FindChild((pI + 1).ToString()).GetComponent<TextMesh>());
 
-            TextMesh pTemp2 = ListenCounter.FindChild((pI + 1).ToString()).GetComponent<TextMesh>();
-            ListenTextArr.Add(pTemp2);
+            ListenTextArr.Add(ListenCounter.FindChild((pI + 1).ToString()).GetComponent<TextMesh>());
         }
     }
 

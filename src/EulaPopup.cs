@@ -32,7 +32,7 @@ public class EulaPopup : MonoBehaviour
 		if (PlayerPrefs.HasKey("eula_accepted"))
 		{
 			// Only the value 1 means accepted; the 0 written on first run means not yet accepted.
-			_IsEulaAccepted = PlayerPrefs.GetInt("eula_accepted") == 1 ? true : false;
+			_IsEulaAccepted = PlayerPrefs.GetInt("eula_accepted") == 1;
 		}
 		else
 		{

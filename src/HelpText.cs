@@ -12,8 +12,7 @@ public class HelpText : MonoBehaviour
     for(int i=0; i<HelpTexts.Length; i++)
     {
       // Keys are numbered from 1, so the first text uses HelpXmlTag + "1".
-      string text = Translator.Instance.GetTranslation(HelpXmlTag + (i+1), Settings.Pool);
-      HelpTexts[i].text = text.ToUpper();
+      HelpTexts[i].text = Translator.Instance.GetTranslation(HelpXmlTag + (i+1), Settings.Pool).ToUpper();
     }
   }
 }

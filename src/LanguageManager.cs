@@ -105,9 +105,7 @@ public class LanguageManager : MonoBehaviour
     private void WarningPool()
     {
         Debug.LogWarning("Warning pool !");
-        string pR = Data.GetPoolWarning();
-        pR = pR.ToUpper();
-        ShowPopup("Warning Pool_Popup", pR);
+        ShowPopup("Warning Pool_Popup", Data.GetPoolWarning().ToUpper());
     }
 
     private void ShowPopup(string pName, string pText)

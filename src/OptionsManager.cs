@@ -69,7 +69,7 @@ public class OptionsManager : MonoBehaviour
   void Awake()
   {
     _optionBtnRenderer = OptionsBtn.transform.FindChild("Button").GetComponent<Renderer>();
-    _optionBtnRenderer.renderer.enabled = false;
+    _optionBtnRenderer.enabled = false;
     _mainScreenUI = GameObject.Find("UI Root/MainScreen");
     _hasPlayedMovie = false;
   }
@@ -219,13 +219,13 @@ public class OptionsManager : MonoBehaviour
     int count = Settings.BlinkCount * 2;
     for(int i=0; i<count; i++)
     {
-      if(_optionBtnRenderer.renderer.enabled)
+      if(_optionBtnRenderer.enabled)
       {
-        _optionBtnRenderer.renderer.enabled = false;
+        _optionBtnRenderer.enabled = false;
       }
       else
       {
-        _optionBtnRenderer.renderer.enabled = true;
+        _optionBtnRenderer.enabled = true;
       }
       
       // No wait after the last toggle, so the plate starts sliding immediately.

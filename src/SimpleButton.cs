@@ -40,7 +40,7 @@ public class SimpleButton : MonoBehaviour {
 		_IsBlinking = true;
 		// Each toggle lasts a share of the total time, so 0.5 s and 3 blinks give 6 toggles of
 		// about 0.083 s.
-		float blinkWaitTime = BlinkTime / ((float)this.BlinkCount * 2);
+		float blinkWaitTime = BlinkTime / (this.BlinkCount * 2);
 		int count = this.BlinkCount * 2;
 		
 		for (int i = 0; i < count; i++)
